@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using EvdeVia.ViewModels.Pages;
+using Wpf.Ui.Abstractions.Controls;
+
+namespace EvdeVia.Views.Pages;
+
+/// <summary>
+/// Interaction logic for Troubleshooting.xaml
+/// </summary>
+public partial class TroubleshootingPage: Page, INavigableView<TroubleshootingViewModel>
+{
+    public TroubleshootingViewModel ViewModel { get; }
+
+    public TroubleshootingPage(TroubleshootingViewModel viewModel)
+    {
+        ViewModel = viewModel;
+        // The page itself is the DataContext, so XAML bindings reach the view model through the
+        // ViewModel path.
+        DataContext = this;
+        InitializeComponent();
+    }
+}
