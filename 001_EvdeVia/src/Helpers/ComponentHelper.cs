@@ -204,14 +204,14 @@ namespace EvdeVia.Helpers
         /// ComponentPTNAEGISCONFIG under Pattern. Any class or type that is not listed gives
         /// ComponentUnknown. This method never throws for any int input.
         /// </summary>
-        public static ComponentIdSortedByDisplayOrder ConvertToComponentId(int kclass, int type)
+        public static ComponentIdSortedByDisplayOrder ConvertToComponentId(int kclass, long type)
         {
             // Core and Pattern use the imported EnumKClass. The Amsptm, AmspPM, AmspPatch,
             // AmspSPatch, DlpLight and Dsva classes use AgentInfoChecksum.EnumKClass, so every
             // kclass arm must be read against the enum it names. Many type codes collapse onto one
             // id; for example, the VSAPI, VSAPI_X64, SSAPI, VSAPI_INIT_LAYER, VSAPI_IO and
             // VSAPI_VNAS codes under Core all give ComponentVSAPI, so they share one display
-            // position. Most arms list each constant cast to both int and uint. Against an int
+            // position. Most arms list each constant cast to both int and uint. Against the long
             // input both casts name the same value, so each pair matches exactly one code. The
             // Amsp arms list only the int cast, and each _V2 type maps to the same id as its base
             // type.

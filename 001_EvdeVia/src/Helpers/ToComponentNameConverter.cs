@@ -1,4 +1,4 @@
-using static ComponentHelper;
+using static EvdeVia.Helpers.ComponentHelper;
 using EvdeVia.L10N;
 using System.Reflection;
 using System.Windows.Data;
@@ -376,11 +376,11 @@ namespace EvdeVia.Helpers
                     }
                 case ComponentIdSortedByDisplayOrder.ComponentPTNTRENDXLOCALMODEL:
                     {
-                        return Resources.ComponentPTN_TRENDX_LOCAL_MODEL;
+                        return Resources.ComponentPTN_PELTATO_LOCAL_MODEL;
                     }
                 case ComponentIdSortedByDisplayOrder.ComponentPTNTRENDXATSETELEMETRY:
                     {
-                        return Resources.ComponentPTN_TRENDX_ATSE_TELEMETRY;
+                        return Resources.ComponentPTN_PELTATO_ATSE_TELEMETRY;
                     }
                 case ComponentIdSortedByDisplayOrder.ComponentENGATSE:
                     {

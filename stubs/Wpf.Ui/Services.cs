@@ -1,0 +1,39 @@
+// Stand-in for the WPF-UI package (not served by the registry here): the theme and navigation
+// types the programs name. No theme is switched: WPF's default look stays.
+namespace Wpf.Ui
+{
+    public interface IThemeService
+    {
+    }
+
+    public class ThemeService : IThemeService
+    {
+    }
+}
+
+namespace Wpf.Ui.Appearance
+{
+    public enum ApplicationTheme
+    {
+        Unknown,
+        Dark,
+        Light,
+        HighContrast,
+    }
+}
+
+namespace Wpf.Ui.Abstractions.Controls
+{
+    public interface INavigableView<out T>
+    {
+        T ViewModel { get; }
+    }
+}
+
+namespace Wpf.Ui.Markup
+{
+    /// <summary>Resources the XAML may merge; this stand-in adds none to WPF's defaults.</summary>
+    public class ControlsDictionary : System.Windows.ResourceDictionary
+    {
+    }
+}
