@@ -11,8 +11,6 @@ using System.Reflection;
 using System.Windows.Threading;
 using UiBridge;
 using Utility.Models;
-using EvdeVia.Components;
-using EvdeVia.Dialogs;
 using EvdeVia.Helpers;
 using EvdeVia.L10N;
 using EvdeVia.Models;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Data;
 using UiBridge;
 using EvdeVia.L10N;
-using static Utility.Const.Utility;
 
 namespace EvdeVia.ViewModels.Pages;
 

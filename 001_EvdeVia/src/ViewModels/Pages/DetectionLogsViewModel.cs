@@ -47,6 +47,9 @@ namespace EvdeVia.ViewModels.Pages
                 DetectionTypeOptions.Add(new() { Type = UiBridge.DetectionType.Firewall });
             }
             DetectionTypeOptions.Add(new() { Type = UiBridge.DetectionType.DeviceControl });
+            // The selection must be one of the options for the combo box to show it and raise the
+            // initial selection change that fetches the first load.
+            SelectedTypeComboBoxOption = DetectionTypeOptions[0];
 
             // The options are built at startup from the still empty list, so every count is 0
             // until logs arrive. Index 0 is always the "All" entry.

@@ -4,11 +4,10 @@ using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using log4net;
 using UiBridge;
-using EvdeVia.Utility.Models;
+using Utility.Models;
 using EvdeVia.L10N;
 using System.Windows.Threading;
 using System.Reflection;
-using static Utility.Const.Utility;
 using System.Windows.Media;
 using Application = System.Windows.Application;
 

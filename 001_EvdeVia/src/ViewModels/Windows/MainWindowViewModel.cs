@@ -76,10 +76,10 @@ namespace EvdeVia.ViewModels.Windows
 
         /// <summary>
         /// Acts only when a scan is both running and paused; in every other state the click sends
-        /// nothing. Failures from the request are caught and logged, so none escape this async void
-        /// method.
+        /// nothing. Failures from the request are caught and logged, so the returned task never
+        /// faults; the main window waits for it before it closes.
         /// </summary>
-        public async void OnCloseBtnClicked()
+        public async Task OnCloseBtnClicked()
         {
             var scanStatusService = App.GetService<ScanStatusService>();
             var isScanningAndPaused = scanStatusService.IsScanning && scanStatusService.IsScanPaused;

@@ -138,7 +138,7 @@ namespace EvdeVia.Views.Pages
             // without looking at what was dropped.
             if (!ViewModel.AllowPathAddition)
             {
-                ShowErrorDialog(Resources.ManualScanUnableToScan, Resources.ManualScanUnableToScanTooManyPaths);
+                ShowErrorDialog(L10N.Resources.ManualScanUnableToScan, L10N.Resources.ManualScanUnableToScanTooManyPaths);
                 return;
             }
 
@@ -285,8 +285,8 @@ namespace EvdeVia.Views.Pages
             if (hasIgnored)
             {
                 ShowErrorDialog(
-                    Resources.ManualScanAddFilesErrorMessage,
-                    Resources.ManualScanAddFilesErrorMessageDetail,
+                    L10N.Resources.ManualScanAddFilesErrorMessage,
+                    L10N.Resources.ManualScanAddFilesErrorMessageDetail,
                     true);
             }
 
@@ -296,7 +296,7 @@ namespace EvdeVia.Views.Pages
             {
                 // The too-many-paths dialog is shown last, so it appears after the ignored-items
                 // dialog when both apply.
-                ShowErrorDialog(Resources.ManualScanUnableToScan, Resources.ManualScanUnableToScanTooManyPaths);
+                ShowErrorDialog(L10N.Resources.ManualScanUnableToScan, L10N.Resources.ManualScanUnableToScanTooManyPaths);
             }
         }
 
@@ -344,10 +344,10 @@ namespace EvdeVia.Views.Pages
                 Owner = System.Windows.Application.Current.MainWindow,
                 ErrorMessage = errMessage,
                 ErrorMessageDetail = errDetail,
-                CloseButtonText = Resources.Close,
+                CloseButtonText = L10N.Resources.Close,
                 ShowAdditionalField = additionalSection,
-                AdditionalField1 = (additionalSection) ? Resources.ManualScanAddFilesErrorMessageDetailFiles : "",
-                AdditionalField2 = (additionalSection) ? Resources.ManualScanAddFilesErrorMessageDetailNetworkfolders : ""
+                AdditionalField1 = (additionalSection) ? L10N.Resources.ManualScanAddFilesErrorMessageDetailFiles : "",
+                AdditionalField2 = (additionalSection) ? L10N.Resources.ManualScanAddFilesErrorMessageDetailNetworkfolders : ""
             };
             errorDialog.ShowDialog();
         }

@@ -145,9 +145,9 @@ namespace EvdeVia.Views.Pages
                 var errorDialog = new SimpleErrorDialog
                 {
                     Owner = System.Windows.Application.Current.MainWindow,
-                    ErrorMessage = Resources.RestartErrorMessage,
-                    ErrorMessageDetail = Resources.RestartErrorMessageDetail,
-                    CloseButtonText = Resources.Close,
+                    ErrorMessage = L10N.Resources.RestartErrorMessage,
+                    ErrorMessageDetail = L10N.Resources.RestartErrorMessageDetail,
+                    CloseButtonText = L10N.Resources.Close,
                 };
                 errorDialog.ShowDialog();
             }

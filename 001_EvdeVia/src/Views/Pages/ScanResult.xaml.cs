@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using UiBridge;
 using EvdeVia.ViewModels.Pages;
-using EvdeVia.Wpf.UI.Controls.AnimatedVisualPlayer;
 
 namespace EvdeVia.Views.Pages
 {
