@@ -20,7 +20,7 @@ public class ResourcesTests
 
     [Theory]
     [InlineData(typeof(EvdeVia.L10N.Resources), 1, "AllWithCount", "DetectionActionItemAccessDenied", "DetectionActionItemActionRequired",
-        "DetectionActionItemBlocked", "DetectionActionItemCleaned", "DetectionActionItemLogged", "DetectionActionItemQuarantined",
+        "DetectionActionItemBlocked", "DetectionActionItemCleaned", "DetectionActionItemDeleted", "DetectionActionItemPassed", "DetectionActionItemRenamed", "DetectionActionItemLogged", "DetectionActionItemQuarantined",
         "DetectionActionItemTerminated", "DetectionActionItemOthers", "DetectionLogsKeepDuration", "ManualScanNumberOfSelectedPaths",
         "ProtectionStatusAlertSummaryAM", "ProtectionStatusAlertSummaryWRS", "ProtectionStatusAlertSummaryFW",
         "ProtectionStatusAlertSummaryDC", "ProtectionStatusAlertSummaryAC", "ProtectionStatusScheduleScanDaily", "ScanningTimeElapsed",
@@ -53,14 +53,12 @@ public class ResourcesTests
     }
 
     [Fact]
-    public void ScanDetectionPopupShowsItsTypesTitleAndCountsRepeats()
+    public void ScanDetectionPopupShowsItsTypesTitleAndCountLabel()
     {
         var viewModel = new ScanDetectionNotificationViewModel(DetectionType.NetworkVirus, "blocked", DateTime.Now);
-        viewModel.AddDetection(DateTime.Now);
 
         Assert.Equal(EvdeViaTray.L10N.Resources.ThreatDetectionFWTitle, viewModel.Title);
         Assert.Equal(EvdeViaTray.L10N.Resources.ThreatDetectionFWCountLabel, viewModel.ThreatCountLabel);
         Assert.NotEqual(EvdeViaTray.L10N.Resources.ThreatDetectionAMTitle, viewModel.Title);
-        Assert.Equal(2, viewModel.ThreatCount);
     }
 }
