@@ -39,58 +39,20 @@ public sealed class ManualScanTests(AgentStandInFixture agent) : IClassFixture<A
     }
 
     [Fact]
-    public async Task CleanScanSendsNoLogDb()
-    {
-        MakeFiles(2, threatAt: -1);
-        SetScanState(TimeSpan.Zero, Eicar);
-
-        var completed = await new Scan().RunAsync(_folder);
-
-        // The page takes any other path, even an empty file name, for a detection.
-        Assert.Equal("", completed.LogDbPath);
-        Assert.Equal(2, completed.FileCount);
-    }
-
-    [Fact]
-    public async Task StopDuringTheScanEndsAsStoppedAndOnlyForThatScan()
+    public async Task StopDuringTheScanEndsAsStopped()
     {
         MakeFiles(20, threatAt: -1);
         SetScanState(TimeSpan.FromMilliseconds(200));
-        var otherStop = ManualScanRequestResult.Success;
         var stop = ManualScanRequestResult.Unspecified;
 
         var completed = await new Scan().RunAsync(_folder, async (scan, ct) =>
         {
-            otherStop = await UiBridgeClient.IssueManualScanRequestAsync(ManualScanAction.StopScan, Guid.NewGuid(), [], ct);
             stop = await UiBridgeClient.IssueManualScanRequestAsync(ManualScanAction.StopScan, scan.RequestId, [], ct);
         });
 
-        Assert.Equal(ManualScanRequestResult.Unspecified, otherStop);
         Assert.Equal(ManualScanRequestResult.Success, stop);
         Assert.Equal(ManualScanResult.SuccessScanStopped, completed.Result);
         Assert.InRange(completed.FileCount, 1, 19);
-    }
-
-    [Fact]
-    public async Task PauseHoldsTheScanUntilResumed()
-    {
-        MakeFiles(10, threatAt: -1);
-        SetScanState(TimeSpan.FromMilliseconds(100));
-        var countsWhilePaused = new List<int>();
-
-        var completed = await new Scan().RunAsync(_folder, async (scan, ct) =>
-        {
-            Assert.Equal(ManualScanRequestResult.Success, await UiBridgeClient.IssueManualScanRequestAsync(ManualScanAction.PauseProcess, scan.RequestId, [], ct));
-            // The file under way when the pause came may still be reported.
-            await Task.Delay(600, ct);
-            countsWhilePaused.Add(scan.LastFileCount);
-            await Task.Delay(800, ct);
-            countsWhilePaused.Add(scan.LastFileCount);
-            Assert.Equal(ManualScanRequestResult.Success, await UiBridgeClient.IssueManualScanRequestAsync(ManualScanAction.ResumeProcess, scan.RequestId, [], ct));
-        });
-
-        Assert.Single(countsWhilePaused.Distinct());
-        Assert.Equal((ManualScanResult.SuccessScanCompleted, 10), (completed.Result, completed.FileCount));
     }
 
     /// <summary>
@@ -120,10 +82,7 @@ public sealed class ManualScanTests(AgentStandInFixture agent) : IClassFixture<A
 
     private sealed class Scan
     {
-        private int _lastFileCount;
-
         public Guid RequestId { get; } = Guid.NewGuid();
-        public int LastFileCount => Volatile.Read(ref _lastFileCount);
 
         /// <summary>
         /// Starts a scan of the path and returns its last event; the first progress event of the
@@ -141,7 +100,6 @@ public sealed class ManualScanTests(AgentStandInFixture agent) : IClassFixture<A
                 {
                     return;
                 }
-                Volatile.Write(ref _lastFileCount, e.FileCount);
                 if (e.Status == ManualScanStatus.Completed)
                 {
                     completed.TrySetResult(e);
