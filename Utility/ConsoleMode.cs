@@ -14,8 +14,7 @@ namespace Utility
         CBMode = 0,
         // Tray without reminders and without links into the console.
         Xes = 1,
-        // Plain tray icon and the two-page console.
-        Standard = 2,
+        // Any other value: the plain tray icon and the two-page console.
     }
 
     public interface IConsoleMode
