@@ -53,15 +53,8 @@ namespace Utility.Models
             using var timeout = CancellationTokenSource.CreateLinkedTokenSource(ct);
             timeout.CancelAfter(RequestTimeout);
 
-            Dictionary<AgentId, AgentStatusData>? statusDataMap = null;
-            try
-            {
-                statusDataMap = await UiBridgeClient.GetAgentStatusAsync(_requestBy, timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetAgentStatusAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetAgentStatusAsync));
-            }
+            var statusDataMap = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetAgentStatusAsync(_requestBy, timeout.Token),
+                                                                      _throttledLogger, nameof(UiBridgeClient.GetAgentStatusAsync));
             if (ct.IsCancellationRequested)
             {
                 return;
@@ -73,15 +66,8 @@ namespace Utility.Models
             {
                 return;
             }
-            CoreInfoData? coreInfoData = null;
-            try
-            {
-                coreInfoData = await UiBridgeClient.GetCoreInfoAsync(timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetCoreInfoAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetCoreInfoAsync));
-            }
+            var coreInfoData = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetCoreInfoAsync(timeout.Token),
+                                                                     _throttledLogger, nameof(UiBridgeClient.GetCoreInfoAsync));
             if (ct.IsCancellationRequested)
             {
                 return;

@@ -50,15 +50,8 @@ namespace Utility.Models
             using var timeout = CancellationTokenSource.CreateLinkedTokenSource(ct);
             timeout.CancelAfter(RequestTimeout);
 
-            List<KeyValuePair<AgentId, List<ModuleStatusData.Types.Item>>> dataList = [];
-            try
-            {
-                dataList = await UiBridgeClient.GetModuleStatusAsync(timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetModuleStatusAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetModuleStatusAsync));
-            }
+            var dataList = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetModuleStatusAsync(timeout.Token),
+                                                                 _throttledLogger, nameof(UiBridgeClient.GetModuleStatusAsync)) ?? [];
             if (ct.IsCancellationRequested)
             {
                 return;
@@ -70,15 +63,8 @@ namespace Utility.Models
             {
                 return;
             }
-            CoreInfoData? coreInfoData = null;
-            try
-            {
-                coreInfoData = await UiBridgeClient.GetCoreInfoAsync(timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetCoreInfoAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetCoreInfoAsync));
-            }
+            var coreInfoData = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetCoreInfoAsync(timeout.Token),
+                                                                     _throttledLogger, nameof(UiBridgeClient.GetCoreInfoAsync));
             if (ct.IsCancellationRequested)
             {
                 return;

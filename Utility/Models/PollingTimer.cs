@@ -57,6 +57,24 @@ namespace Utility.Models
             }
         }
 
+        /// <summary>
+        /// The agent's answer, or null when it cannot be reached; a failing call is logged at most
+        /// once per interval of the poller's throttled logger.
+        /// </summary>
+        public static async Task<T?> RequestOrNullAsync<T>(Func<Task<T>> request, ThrottledLogger logger, string name)
+            where T : class
+        {
+            try
+            {
+                return await request();
+            }
+            catch (Exception ex)
+            {
+                logger.Info(() => $"{name} failed: [{ex.Message}]", name);
+                return null;
+            }
+        }
+
         private async void OnTick(CancellationToken ct)
         {
             try

@@ -64,15 +64,8 @@ namespace EvdeVia.Models
             using var timeout = CancellationTokenSource.CreateLinkedTokenSource(ct);
             timeout.CancelAfter(RequestTimeout);
 
-            List<(ComponentInfoData Info, bool IsEPP)>? sources = null;
-            try
-            {
-                sources = await UiBridgeClient.GetComponentInfoAsync(timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetComponentInfoAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetComponentInfoAsync));
-            }
+            var sources = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetComponentInfoAsync(timeout.Token),
+                                                                _throttledLogger, nameof(UiBridgeClient.GetComponentInfoAsync));
             if (ct.IsCancellationRequested)
             {
                 return;
@@ -90,15 +83,8 @@ namespace EvdeVia.Models
                 }
             }
 
-            CoreInfoData? coreInfoData = null;
-            try
-            {
-                coreInfoData = await UiBridgeClient.GetCoreInfoAsync(timeout.Token);
-            }
-            catch (Exception ex)
-            {
-                _throttledLogger.Info(() => $"GetCoreInfoAsync failed: [{ex.Message}]", nameof(UiBridgeClient.GetCoreInfoAsync));
-            }
+            var coreInfoData = await PollingTimer.RequestOrNullAsync(() => UiBridgeClient.GetCoreInfoAsync(timeout.Token),
+                                                                     _throttledLogger, nameof(UiBridgeClient.GetCoreInfoAsync));
             if (ct.IsCancellationRequested)
             {
                 return;
