@@ -85,6 +85,13 @@ public partial class App : Application
     private void OnStartup(object sender, StartupEventArgs e)
     {
         _logger.Debug("Command Line Arguments: " + string.Join(", ", e.Args));
+        if (ConsoleSettingUtility.IsAllowToLaunch() == false)
+        {
+            _logger.Info("Console is not allowed to launch. Exiting.");
+            MessageBox.Show(L10N.Resources.DonotLaunchMessage);
+            Shutdown();
+            return;
+        }
         _host.Start();
 
         // Subscribe before Start so notifications that arrive right away are not lost.

@@ -28,6 +28,12 @@ internal sealed class Answers(string statePath)
             case UiBridgeRequest.CallOneofCase.AgentStatus:
                 var statuses = new AgentStatusMap();
                 CopyByAgentId(state.AgentStatuses, statuses.Statuses);
+                // The stand-in's own runs show on every agent's status, over what the file says.
+                foreach (var status in statuses.Statuses.Values.Select(data => data.Status).OfType<AgentStatusData.Types.StatusInfo>())
+                {
+                    status.IsScanning |= ManualScan.IsRunning;
+                    status.IsUpdating |= UpdateRun.IsRunning;
+                }
                 return new() { AgentStatus = statuses };
             case UiBridgeRequest.CallOneofCase.ModuleStatus:
                 var modules = new ModuleStatusMap();

@@ -16,6 +16,12 @@ internal static class ManualScan
     private static readonly object _lock = new();
     private static Run? _current;
 
+    // Reported as isScanning in the agent-status answer.
+    public static bool IsRunning
+    {
+        get { lock (_lock) { return _current != null; } }
+    }
+
     private sealed class Run(string requestId)
     {
         public string RequestId { get; } = requestId;

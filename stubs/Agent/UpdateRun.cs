@@ -9,6 +9,12 @@ internal static class UpdateRun
     private static readonly object _lock = new();
     private static (string RequestId, CancellationTokenSource Stop)? _current;
 
+    // Reported as isUpdating in the agent-status answer.
+    public static bool IsRunning
+    {
+        get { lock (_lock) { return _current != null; } }
+    }
+
     /// <summary>
     /// Blocks the answering thread until the run ends: after the duration with the given result,
     /// or at once with UpdateAndScanStopped when Stop names it. One run at a time.

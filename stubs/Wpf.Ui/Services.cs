@@ -29,11 +29,3 @@ namespace Wpf.Ui.Abstractions.Controls
         T ViewModel { get; }
     }
 }
-
-namespace Wpf.Ui.Markup
-{
-    /// <summary>Resources the XAML may merge; this stand-in adds none to WPF's defaults.</summary>
-    public class ControlsDictionary : System.Windows.ResourceDictionary
-    {
-    }
-}

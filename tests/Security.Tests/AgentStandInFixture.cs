@@ -32,6 +32,18 @@ public sealed class AgentStandInFixture : IAsyncLifetime
 
     public AgentState ReadState() => JsonParser.Default.Parse<AgentState>(File.ReadAllText(StatePath));
 
+    /// <summary>
+    /// Changes the state file in one step (a new file moved over it), so the stand-in never reads
+    /// half a file.
+    /// </summary>
+    public void WriteState(Action<AgentState> change)
+    {
+        var state = File.Exists(StatePath) ? ReadState() : new AgentState();
+        change(state);
+        File.WriteAllText(StatePath + ".tmp", JsonFormatter.Default.Format(state));
+        File.Move(StatePath + ".tmp", StatePath, overwrite: true);
+    }
+
     /// <summary>A line on the agent's standard input, e.g. a Notification in protobuf JSON.</summary>
     public void SendLine(string line)
     {
@@ -41,8 +53,11 @@ public sealed class AgentStandInFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var state = new AgentState { AccessToken = AccessToken, ScheduledScan = new ScheduleScanEvent { NextScanTime = NextScanTime } };
-        File.WriteAllText(StatePath, JsonFormatter.Default.Format(state));
+        WriteState(state =>
+        {
+            state.AccessToken = AccessToken;
+            state.ScheduledScan = new ScheduleScanEvent { NextScanTime = NextScanTime };
+        });
 
         // The dotnet CLI names itself to the test host; plain "dotnet" from PATH otherwise.
         var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")

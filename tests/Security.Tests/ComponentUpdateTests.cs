@@ -42,7 +42,7 @@ public class ComponentUpdateTests(AgentStandInFixture agent) : IClassFixture<Age
             },
         };
         var core = new CoreInfoData { AgentGuid = "agent-guid", CompanyId = "company-id" };
-        WriteState(state =>
+        agent.WriteState(state =>
         {
             state.ComponentInfos.Clear();
             state.ComponentInfos.Add(epp);
@@ -68,7 +68,7 @@ public class ComponentUpdateTests(AgentStandInFixture agent) : IClassFixture<Age
             var first = new object?[] { ((ComponentInfoData?)null, false), (epp.Info, true), (other.Info, false), core };
             lock (raised) Assert.Equal(first, raised);
 
-            WriteState(state => state.ComponentInfos[0].Info.Items[0].Version = "23.700");
+            agent.WriteState(state => state.ComponentInfos[0].Info.Items[0].Version = "23.700");
             Assert.True(await coreRaised.WaitAsync(TimeSpan.FromSeconds(30)));
             var updated = agent.ReadState().ComponentInfos[0].Info;
             // The null has cleared the agent GUID and business ID too, so the core info comes again.
@@ -89,7 +89,7 @@ public class ComponentUpdateTests(AgentStandInFixture agent) : IClassFixture<Age
     [InlineData(UpdateNowResult.Unspecified, true)] // no result named: a failed update
     public async Task UpdateNowEndsWithTheAgentsResultOnTheResultPage(UpdateNowResult stateResult, bool failed)
     {
-        WriteState(state =>
+        agent.WriteState(state =>
         {
             state.UpdateNowResult = stateResult;
             state.UpdateNowDuration = Google.Protobuf.WellKnownTypes.Duration.FromTimeSpan(TimeSpan.FromMilliseconds(300));
@@ -102,14 +102,5 @@ public class ComponentUpdateTests(AgentStandInFixture agent) : IClassFixture<Age
         Assert.Equal(stateResult, result);
         Assert.Equal(failed, resultPage.IsRetryAvailable);
         Assert.EndsWith(failed ? "action_result_error.png" : "action_result_success.png", resultPage.ResultImageUri);
-    }
-
-    // Replaced in one step, so the stand-in never reads half a file.
-    private void WriteState(Action<AgentStandIn.AgentState> change)
-    {
-        var state = agent.ReadState();
-        change(state);
-        File.WriteAllText(agent.StatePath + ".tmp", JsonFormatter.Default.Format(state));
-        File.Move(agent.StatePath + ".tmp", agent.StatePath, overwrite: true);
     }
 }

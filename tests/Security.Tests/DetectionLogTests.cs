@@ -25,7 +25,7 @@ public class DetectionLogTests(AgentStandInFixture agent) : IClassFixture<AgentS
     [Fact]
     public async Task AgentLogFileReadsBackInTheViewModelsWindowNewestFirst()
     {
-        WriteState(state => state.AntiMalwareLogs.Add(new[]
+        agent.WriteState(state => state.AntiMalwareLogs.Add(new[]
         {
             new AntiMalwareLogEntry { AgeSeconds = 2 * Day, SecurityThreat = "Threat-Detection", Path = @"C:\b.exe", Result = AmResult.Quarantined },
             new AntiMalwareLogEntry { AgeSeconds = 20 * Day, SecurityThreat = "OSCE-Default", Path = @"C:\old.exe", Result = AmResult.Clean },
@@ -135,12 +135,4 @@ public class DetectionLogTests(AgentStandInFixture agent) : IClassFixture<AgentS
         {
             client.Stop();
         }
-    }
-
-    private void WriteState(Action<AgentState> change)
-    {
-        var state = agent.ReadState();
-        change(state);
-        File.WriteAllText(agent.StatePath, JsonFormatter.Default.Format(state));
-    }
-}
+    }}

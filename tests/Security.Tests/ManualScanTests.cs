@@ -73,11 +73,12 @@ public sealed class ManualScanTests(AgentStandInFixture agent) : IClassFixture<A
 
     private void SetScanState(TimeSpan timePerFile, params ThreatPattern[] threatPatterns)
     {
-        var state = agent.ReadState();
-        state.ScanTimePerFile = Google.Protobuf.WellKnownTypes.Duration.FromTimeSpan(timePerFile);
-        state.ThreatPatterns.Clear();
-        state.ThreatPatterns.Add(threatPatterns);
-        File.WriteAllText(agent.StatePath, JsonFormatter.Default.Format(state));
+        agent.WriteState(state =>
+        {
+            state.ScanTimePerFile = Google.Protobuf.WellKnownTypes.Duration.FromTimeSpan(timePerFile);
+            state.ThreatPatterns.Clear();
+            state.ThreatPatterns.Add(threatPatterns);
+        });
     }
 
     private sealed class Scan

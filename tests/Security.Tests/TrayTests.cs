@@ -92,15 +92,14 @@ public class TrayAgentTests(AgentStandInFixture agent) : IClassFixture<AgentStan
     [InlineData("AgentIdWp", ModuleStatus.AlreadyRunning, false, false)]
     public async Task OptInScanFlagsFollowTheAgentsModuleStatus(string agentId, ModuleStatus antiMalware, bool scannerRunning, bool scanAllowed)
     {
-        var state = agent.ReadState();
-        state.ModuleStatuses.Clear();
-        state.ModuleStatuses[agentId] = new ModuleStatusData
+        agent.WriteState(state =>
         {
-            Items = { new ModuleStatusData.Types.Item { Id = ModuleId.AntiMalware, Status = antiMalware } },
-        };
-        // Replaced in one step, so the stand-in never reads half a file.
-        File.WriteAllText(agent.StatePath + ".tmp", JsonFormatter.Default.Format(state));
-        File.Move(agent.StatePath + ".tmp", agent.StatePath, overwrite: true);
+            state.ModuleStatuses.Clear();
+            state.ModuleStatuses[agentId] = new ModuleStatusData
+            {
+                Items = { new ModuleStatusData.Types.Item { Id = ModuleId.AntiMalware, Status = antiMalware } },
+            };
+        });
 
         var viewModel = new TrayIconOptInViewModel(Utility.Models.OverallProtectionStatus.Status.FullProtection)
         {

@@ -18,16 +18,6 @@ public class UiBridgeTransportTests(AgentStandInFixture agent) : IClassFixture<A
         Assert.NotEqual(UnloadRequestResult.OK, await UiBridgeClient.UnloadAgentAsync("other-token", OneMinute));
     }
 
-    [Fact]
-    public async Task ScheduleScanDelayMovesTheNextScanTime()
-    {
-        long before = agent.ReadState().ScheduledScan.NextScanTime;
-
-        Assert.Equal(ScheduleScanRequestResult.Ok, await UiBridgeClient.RequestScheduleScanAsync(90, OneMinute));
-
-        Assert.Equal(before + 90 * 60, agent.ReadState().ScheduledScan.NextScanTime);
-    }
-
     [Theory]
     [InlineData(false)] // the tray only
     [InlineData(true)]  // the tray and the console

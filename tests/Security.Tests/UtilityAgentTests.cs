@@ -19,16 +19,15 @@ public class UtilityAgentTests(AgentStandInFixture agent) : IClassFixture<AgentS
     [InlineData(false, null, AgentStatus.NotReady)] // no connector reported
     public async Task TrayIconFollowsSensorAndConnectorThroughItsReceiver(bool sensorIsolated, bool? connectorOffline, AgentStatus expected)
     {
-        var state = agent.ReadState();
-        state.AgentStatuses.Clear();
-        state.AgentStatuses["Sensor"] = new AgentStatusData { Status = new StatusInfo { IsIsolated = sensorIsolated } };
-        if (connectorOffline is bool offline)
+        agent.WriteState(state =>
         {
-            state.AgentStatuses["Connector"] = new AgentStatusData { Status = new StatusInfo { IsOffline = offline } };
-        }
-        // Replaced in one step, so the stand-in never reads half a file.
-        File.WriteAllText(agent.StatePath + ".tmp", JsonFormatter.Default.Format(state));
-        File.Move(agent.StatePath + ".tmp", agent.StatePath, overwrite: true);
+            state.AgentStatuses.Clear();
+            state.AgentStatuses["Sensor"] = new AgentStatusData { Status = new StatusInfo { IsIsolated = sensorIsolated } };
+            if (connectorOffline is bool offline)
+            {
+                state.AgentStatuses["Connector"] = new AgentStatusData { Status = new StatusInfo { IsOffline = offline } };
+            }
+        });
 
         var viewModel = new TrayIconViewModel(AgentStatus.Protected);
         var reached = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);

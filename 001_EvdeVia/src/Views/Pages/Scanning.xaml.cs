@@ -7,7 +7,6 @@ using EvdeVia.ViewModels.Pages;
 using Wpf.Ui;
 using Wpf.Ui.Appearance;
 using Wpf.Ui.Controls;
-using Wpf.Ui.Markup;
 
 namespace EvdeVia.Views.Pages
 {
