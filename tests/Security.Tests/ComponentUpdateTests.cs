@@ -1,6 +1,5 @@
 using EvdeVia.Models;
 using EvdeVia.ViewModels.Pages;
-using Google.Protobuf;
 using UiBridge;
 using Utility;
 using Xunit;

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using AgentStandIn;
 using EvdeVia.Models;
 using EvdeVia.ViewModels.Pages;
-using Google.Protobuf;
 using UiBridge;
 using Utility;
 using Xunit;

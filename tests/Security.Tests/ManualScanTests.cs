@@ -1,6 +1,5 @@
 using AgentStandIn;
 using EvdeVia.Models;
-using Google.Protobuf;
 using UiBridge;
 using Utility;
 using Xunit;

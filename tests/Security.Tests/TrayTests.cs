@@ -1,5 +1,4 @@
 using EvdeViaTray.ViewModels;
-using Google.Protobuf;
 using UiBridge;
 using Xunit;
 using Resources = EvdeViaTray.L10N.Resources;
