@@ -21,7 +21,6 @@ namespace Utility
         /// </summary>
         public static int CalculateDaysToNextMonthlyDate(DateTime baseDate, int weekOrdinalOfMonth, int weekdayOfMonth)
         {
-            // Ordinal 0 passes the reminder's check but names no week.
             if (weekOrdinalOfMonth < 1 || weekOrdinalOfMonth > 5)
             {
                 return 0;

@@ -111,9 +111,10 @@ public partial class App : Application
         _notifyRecvClient.Start();
     }
 
-    private async void OnExit(object sender, ExitEventArgs e)
+    private void OnExit(object sender, ExitEventArgs e)
     {
-        await _host.StopAsync();
+        // Waited for here: the process ends when this handler returns.
+        _host.StopAsync().Wait();
         // Either icon field may be null: only one is created, and neither is created in a relaying
         // process.
         _trayIconOptIn?.Uninitialize();

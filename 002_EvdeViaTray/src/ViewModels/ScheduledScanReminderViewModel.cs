@@ -78,8 +78,7 @@ namespace EvdeViaTray.ViewModels
                     ScheduleScanSetting = string.Format(Resources.ScheduleScanMonthly, m_setting.DayOfMonth, time);
                     break;
                 case ScheduleFrequency.DateMonthly:
-                    // Index 0 is empty so WeekOrdinalOfMonth 1 to 5 indexes directly. An ordinal
-                    // of 0 passes validation and renders as an empty string.
+                    // Index 0 is empty so WeekOrdinalOfMonth 1 to 5 indexes directly.
                     string[] ordinals = ["", Resources.ScheduleScanWeekFirst, Resources.ScheduleScanWeekSecond, Resources.ScheduleScanWeekThird, Resources.ScheduleScanWeekFourth, Resources.ScheduleScanWeekFifth];
                     int dayId = m_setting.WeekdayOfMonth == 7 ? 0 : m_setting.WeekdayOfMonth;
                     string day = CultureInfo.CurrentUICulture.DateTimeFormat.AbbreviatedDayNames[dayId];
@@ -123,7 +122,7 @@ namespace EvdeViaTray.ViewModels
                     }
                     return true;
                 case ScheduleFrequency.DateMonthly:
-                    if (setting.WeekOrdinalOfMonth < 0 || setting.WeekOrdinalOfMonth > 5)
+                    if (setting.WeekOrdinalOfMonth < 1 || setting.WeekOrdinalOfMonth > 5)
                     {
                         _logger.Error($"Invalid week-ordinal-of-month for schedule scan setting: {setting.WeekOrdinalOfMonth}");
                         return false;

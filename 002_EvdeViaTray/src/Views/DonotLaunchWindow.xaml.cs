@@ -15,6 +15,7 @@ namespace EvdeViaTray.Views
                 Interval = TimeSpan.FromSeconds(5)
             };
             timer.Tick += (s, e) => this.Close();
+            Closed += (s, e) => timer.Stop();
         }
 
         /// <summary>

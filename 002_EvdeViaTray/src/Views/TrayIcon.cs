@@ -63,8 +63,8 @@ namespace EvdeViaTray.Views
             _notifyIcon.Icon = new System.Drawing.Icon("Assets/trend.ico");
             _notifyIcon.Visible = true;
             _notifyIcon.MouseClick += OnIconClicked;
-            // Both single and double click are handled, so a double click launches the console
-            // twice.
+            // Both single and double click are handled; the handler skips the double click, whose
+            // first click has already launched the console.
             _notifyIcon.MouseDoubleClick += OnIconClicked;
 
             UpdateTrayIcon();
@@ -72,6 +72,8 @@ namespace EvdeViaTray.Views
 
         private void UpdateTrayIcon()
         {
+            // The replaced icon is released once the new one is set, so no handle leaks.
+            using var replacedIcon = _notifyIcon.Icon;
             // Offline and Isolated share the abnormal icon and differ only in tooltip text. Any
             // other status shows the default icon.
             switch (_viewModel.Status)
@@ -97,7 +99,7 @@ namespace EvdeViaTray.Views
 
         private static async void OnIconClicked(object sender, System.Windows.Forms.MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left)
+            if (e.Button == MouseButtons.Left && e.Clicks < 2)
             {
                 await ConsoleUtility.LaunchConsoleAsync();
             }

@@ -111,7 +111,7 @@ public class TrayIconOptIn
         _notifyIcon.Visible = true;
         _notifyIcon.ContextMenuStrip = _menu;
         // A left double click raises MouseClick and then MouseDoubleClick, so this handler runs
-        // once for each event.
+        // once for each event and launches the console only for the first.
         _notifyIcon.MouseClick += OnIconClicked;
         _notifyIcon.MouseDoubleClick += OnIconClicked;
 
@@ -120,11 +120,13 @@ public class TrayIconOptIn
 
     /// <summary>
     /// Normal, Scanning and Updating show the normal icon, and NoData shows the neutral icon. Every
-    /// other listed status shows the abnormal icon. Each change loads a new Icon from file. Tooltip
-    /// texts must fit NotifyIcon's length limit or the Text setter throws.
+    /// other listed status shows the abnormal icon. Each change loads a new Icon from file and
+    /// releases the replaced one. Tooltip texts must fit NotifyIcon's length limit or the Text
+    /// setter throws.
     /// </summary>
     private void UpdateTrayIcon()
     {
+        using var replacedIcon = _notifyIcon.Icon;
         switch (_viewModel.Status)
         {
             case OverallProtectionStatus.Status.Normal:
@@ -220,7 +222,7 @@ public class TrayIconOptIn
     {
         _logger.Info($"[Enter] OnIconClicked... [{sender}][{e}]");
 
-        if (e.Button == System.Windows.Forms.MouseButtons.Left)
+        if (e.Button == System.Windows.Forms.MouseButtons.Left && e.Clicks < 2)
         {
             await ConsoleUtility.LaunchConsoleAsync();
         }
@@ -387,16 +389,15 @@ public class TrayIconOptIn
     }
 
     /// <summary>
-    /// Positioning is skipped when there is no application or main window to place the dialog
-    /// against.
+    /// Places the error dialog that raised the event.
     /// </summary>
     private void ErrorDialog_ContentInitialized(object? sender, EventArgs e)
     {
-        if (_app == null || _app.MainWindow == null)
+        if (sender is not System.Windows.Window errorDialog)
         {
             return;
         }
 
-        WindowManipulation.AdjustNotificationPosition(_app.MainWindow);
+        WindowManipulation.AdjustNotificationPosition(errorDialog);
     }
 }

@@ -33,6 +33,11 @@ namespace EvdeVia.Ui.Controls
         }
 
         /// <summary>
+        /// Configs whose property changes this bar watches; a Reset lists no old items.
+        /// </summary>
+        private readonly List<CustomTitleBarButtonConfig> _registeredConfigs = new();
+
+        /// <summary>
         /// 静态构造函数
         /// </summary>
         static CustomTitleBar()
@@ -52,6 +57,9 @@ namespace EvdeVia.Ui.Controls
         {
             // 确保集合始终有实例，避免空引用
             CustomTitleBarButtonConfigs = new ObservableCollection<CustomTitleBarButtonConfig>();
+            // The descriptors keep a watched config's bar alive, so the bar stops watching while unloaded.
+            Loaded += (_, _) => { foreach (var config in CustomTitleBarButtonConfigs ?? []) RegisterButtonConfigPropertyChanges(config); };
+            Unloaded += (_, _) => { foreach (var config in _registeredConfigs.ToList()) UnregisterButtonConfigPropertyChanges(config); };
         }
 
         /// <summary>
@@ -94,6 +102,13 @@ namespace EvdeVia.Ui.Controls
         private void ButtonConfigs_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
             // 移除项：取消订阅其属性变化
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                foreach (var config in _registeredConfigs.ToList())
+                {
+                    UnregisterButtonConfigPropertyChanges(config);
+                }
+            }
             if (e.OldItems != null)
             {
                 foreach (CustomTitleBarButtonConfig config in e.OldItems)
@@ -119,7 +134,7 @@ namespace EvdeVia.Ui.Controls
         /// </summary>
         private void ManageButtonConfigPropertyChanges(CustomTitleBarButtonConfig config, bool register)
         {
-            if (config == null) return;
+            if (config == null || register == _registeredConfigs.Contains(config)) return;
 
             // 可能会变化的属性们
             var useCustomToolTipDescriptor = DependencyPropertyDescriptor.FromProperty(CustomTitleBarButtonConfig.UseCustomToolTipProperty, typeof(CustomTitleBarButtonConfig));
@@ -131,6 +146,7 @@ namespace EvdeVia.Ui.Controls
             // template reapply.
             if (register)
             {
+                _registeredConfigs.Add(config);
                 useCustomToolTipDescriptor.AddValueChanged(config, OnButtonConfigPropertyChanged);
                 customToolTipDescriptor.AddValueChanged(config, OnButtonConfigPropertyChanged);
                 customToolTipInitialShowDelayDescriptor.AddValueChanged(config, OnButtonConfigPropertyChanged);
@@ -139,6 +155,7 @@ namespace EvdeVia.Ui.Controls
             {
                 // RemoveValueChanged matches on the same component and handler, so the config
                 // instance passed here must be the one that was registered.
+                _registeredConfigs.Remove(config);
                 useCustomToolTipDescriptor.RemoveValueChanged(config, OnButtonConfigPropertyChanged);
                 customToolTipDescriptor.RemoveValueChanged(config, OnButtonConfigPropertyChanged);
                 customToolTipInitialShowDelayDescriptor.RemoveValueChanged(config, OnButtonConfigPropertyChanged);

@@ -84,29 +84,32 @@ public partial class ManualScanViewModel : ObservableObject
     /// <summary>
     /// Only Windows or Linux/Mac agent entries count. If no such entry arrives, IsScannerRunning
     /// stays false and IsAMConfigurationOn keeps its previous value. With several matching entries,
-    /// the last one decides IsAMConfigurationOn. This handler, unlike the agent status handler,
-    /// does not marshal to UiDispatcher.
+    /// the last one decides IsAMConfigurationOn. Like the agent status handler, it marshals to
+    /// UiDispatcher, and with none set the update is dropped.
     /// </summary>
     public void OnModuleStatusDataReceived(List<KeyValuePair<AgentId, List<ModuleStatusData.Types.Item>>> dataList)
     {
-        IsScannerRunning = false;
-        foreach (var kv in dataList)
+        UiDispatcher?.Invoke(() =>
         {
-            var id = kv.Key;
-            switch (id)
+            IsScannerRunning = false;
+            foreach (var kv in dataList)
             {
-                case AgentId.WindowsAgent:
-                case AgentId.LinuxAndMacAgent:
-                    IsAMConfigurationOn = kv.Value.Any(item =>
-                        item.Id == ModuleId.AntiMalware && item.Status == ModuleStatus.Run);
-                    IsScannerRunning = true;
-                    _logger.Info(
-                        $"Anti-Malware On: {IsAMConfigurationOn}, Scanner Running: {IsScannerRunning}");
-                    break;
+                var id = kv.Key;
+                switch (id)
+                {
+                    case AgentId.WindowsAgent:
+                    case AgentId.LinuxAndMacAgent:
+                        IsAMConfigurationOn = kv.Value.Any(item =>
+                            item.Id == ModuleId.AntiMalware && item.Status == ModuleStatus.Run);
+                        IsScannerRunning = true;
+                        _logger.Info(
+                            $"Anti-Malware On: {IsAMConfigurationOn}, Scanner Running: {IsScannerRunning}");
+                        break;
+                }
             }
-        }
 
-        UpdateUI();
+            UpdateUI();
+        });
     }
 
     /// <summary>
@@ -240,12 +243,13 @@ public class RadioCheckedToManualScanModeConverter : IValueConverter
     }
 
     /// <summary>
-    /// Only a checked radio button should write back: the parameter names the mode, which is parsed
-    /// into the target enum type. An empty or missing parameter leaves the source unchanged.
+    /// Only a checked radio button writes back: the parameter names the mode, which is parsed
+    /// into the target enum type. An unchecked button, or an empty or missing parameter, leaves the
+    /// source unchanged.
     /// </summary>
     public object ConvertBack(object? value, Type targetType, object? parameter, System.Globalization.CultureInfo culture)
     {
         string strValue = parameter?.ToString() ?? "";
-        return strValue == "" ? DependencyProperty.UnsetValue : Enum.Parse(targetType, strValue);
+        return value is not true || strValue == "" ? DependencyProperty.UnsetValue : Enum.Parse(targetType, strValue);
     }
 }

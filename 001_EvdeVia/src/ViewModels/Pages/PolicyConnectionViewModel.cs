@@ -48,13 +48,15 @@ namespace EvdeVia.ViewModels.Pages
 					{
 						if (items.TryGetValue(featureStatusViewModel.FeatureId, out var moduleStatusData))
 						{
-							// Only Enabled and Disabled are mapped here; PartialEnabled and
-							// anything else leave the row at NoData. Later agents in dataList
-							// overwrite earlier ones.
+							// Statuses other than the three handled leave the row at NoData.
+							// Later agents in dataList overwrite earlier ones.
 							switch (moduleStatusData.Status)
 							{
 								case ModuleStatus.Enabled:
 									featureStatusViewModel.UpdateStatus(FeatureStatus.Enabled);
+									break;
+								case ModuleStatus.PartialEnabled:
+									featureStatusViewModel.UpdateStatus(FeatureStatus.PartialEnabled);
 									break;
 								case ModuleStatus.Disabled:
 									featureStatusViewModel.UpdateStatus(FeatureStatus.Disabled);

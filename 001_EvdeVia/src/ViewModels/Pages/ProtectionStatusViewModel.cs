@@ -397,8 +397,8 @@ namespace EvdeVia.ViewModels.Pages
             }
             else if (setting.Frequency == ScheduleFrequency.TypeMonthlyAlt)
             {
-                // Upper bound 5 matches the last index of the week-ordinal table.
-                if (setting.WeekOrdinalOfMonth < 0 || setting.WeekOrdinalOfMonth > 5)
+                // Ordinals 1 to 5 match the words of the week-ordinal table; entry 0 names none.
+                if (setting.WeekOrdinalOfMonth < 1 || setting.WeekOrdinalOfMonth > 5)
                 {
                     _logger.Error($"Invalid week-ordinal-of-month for schedule scan setting: {setting.WeekOrdinalOfMonth}");
                     return false;

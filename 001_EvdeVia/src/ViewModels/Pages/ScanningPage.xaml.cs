@@ -152,7 +152,8 @@ namespace EvdeVia.ViewModels.Pages
                 _logger.Error($"Failed to IssueManualScanRequestAsync [{ex.Message}]");
 
                 // The request failed, so everything started above is stopped again and the page
-                // stays idle.
+                // goes back to idle.
+                CurrentState = ManualScanState.Unknown;
                 ScanNotificationReceiver.Stop();
                 Timer.Stop();
                 StatusReceiver.StopPolling();
@@ -164,6 +165,7 @@ namespace EvdeVia.ViewModels.Pages
             {
                 _logger.Error($"Failed to IssueManualScanRequestAsync");
 
+                CurrentState = ManualScanState.Unknown;
                 ScanNotificationReceiver.Stop();
                 Timer.Stop();
                 StatusReceiver.StopPolling();
@@ -317,6 +319,8 @@ namespace EvdeVia.ViewModels.Pages
             }
 
             var backupUiState = CurrentState;
+            // The agent may not report while paused, so the stale-status clock restarts here.
+            LastAgentStatusReportedTime = DateTime.Now;
             CurrentState = ManualScanState.Resuming;
 
             using CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromMinutes(_timeoutMin));

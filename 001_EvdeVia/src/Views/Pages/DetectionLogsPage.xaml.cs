@@ -184,7 +184,8 @@ namespace EvdeVia.Views.Pages
             // layout.
             _reservedHeightAboveDataGrid = CalculateReservedHeightAboveDataGrid();
 
-            // Loaded can fire again after navigating back, which adds this handler again.
+            // Loaded can fire again after navigating back, so the handler is removed before it is added.
+            this.SizeChanged -= DetectionLogsPage_SizeChanged;
             this.SizeChanged += DetectionLogsPage_SizeChanged;
 
             SetDataGridMaxHeight();

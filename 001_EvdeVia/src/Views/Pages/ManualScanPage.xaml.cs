@@ -199,9 +199,11 @@ namespace EvdeVia.Views.Pages
 
             System.Windows.Controls.DataGridRow? row = (System.Windows.Controls.DataGridRow)gridRow;
 
-            // IndexFromContainer returns -1 for a row that is not a generated container; unlike
-            // the MouseLeave handler, the index is used here unchecked.
+            // IndexFromContainer returns -1 for a row that is not a generated container.
             int index = this.dataGridTargetPaths.ItemContainerGenerator.IndexFromContainer(row);
+
+            // Avoid the Index Out of Bounds exceptions
+            if (this.ViewModel.ManualScanPaths.Count <= index || index == -1) return;
 
             // Display the "Delete" button for the row entered.
             this.ViewModel.ManualScanPaths[index].Visibility = System.Windows.Visibility.Visible;
