@@ -12,7 +12,7 @@ using Wpf.Ui.Abstractions.Controls;
 namespace EvdeVia.Views.Pages
 {
     /// <summary>
-    /// Interaction logic for DetectionLogs.xaml
+    /// Interaction logic for DetectionLogsPage.xaml
     /// </summary>
     public partial class DetectionLogsPage : Page, INavigableView<DetectionLogsViewModel>
     {

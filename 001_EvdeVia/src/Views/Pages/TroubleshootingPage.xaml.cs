@@ -6,7 +6,7 @@ using Wpf.Ui.Abstractions.Controls;
 namespace EvdeVia.Views.Pages;
 
 /// <summary>
-/// Interaction logic for Troubleshooting.xaml
+/// Interaction logic for TroubleshootingPage.xaml
 /// </summary>
 public partial class TroubleshootingPage: Page, INavigableView<TroubleshootingViewModel>
 {
