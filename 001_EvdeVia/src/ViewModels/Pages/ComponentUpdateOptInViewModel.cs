@@ -233,10 +233,9 @@ namespace EvdeVia.ViewModels.Pages
 
         private List<ComponentInfoData.Types.Item> FilterComponents(ComponentInfoData componentInfo)
         {
-            var componentInfoList = componentInfo.Items.ToList();
             // Keeps only items whose Kclass/Type pair converts to a non-empty name. Unknown
             // components are dropped.
-            return componentInfoList.Where(item => !string.IsNullOrEmpty((string)_converter.Convert(new object[] { item.Kclass, item.Type }, typeof(int), typeof(int), CultureInfo.InvariantCulture))).ToList();
+            return componentInfo.Items.Where(item => !string.IsNullOrEmpty((string)_converter.Convert(new object[] { item.Kclass, item.Type }, typeof(int), typeof(int), CultureInfo.InvariantCulture))).ToList();
         }
 
         /// <summary>

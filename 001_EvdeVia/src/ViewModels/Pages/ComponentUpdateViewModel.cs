@@ -51,7 +51,7 @@ namespace EvdeVia.ViewModels.Pages
             ComponentInfoReceiver.CoreInfoDataReceived += OnCoreInfoDataReceived;
         }
 
-        public void OnComponentInfoDataReceived(UiBridge.ComponentInfoData information, bool noUsed)
+        public void OnComponentInfoDataReceived(UiBridge.ComponentInfoData information, bool isEPP)
         {
             // With no dispatcher assigned, Invoke is skipped and the update is silently dropped;
             // all collection and property changes happen on the UI thread because bound WPF
@@ -68,12 +68,11 @@ namespace EvdeVia.ViewModels.Pages
                 LastComponentUpdate = information.LastComponentUpdate;
                 _logger.Info($"LastComponentUpdate: {LastComponentUpdate}");
 
-                var componentsList = FilterComponents(information);
-                var sortedComponets = SortComponents(componentsList);
+                var sortedComponents = SortComponents(FilterComponents(information));
                 // The list is rebuilt from scratch on every message, so an empty item set leaves
                 // the page showing no components.
                 ComponentInfoList.Clear();
-                foreach (var com in sortedComponets)
+                foreach (var com in sortedComponents)
                     ComponentInfoList.Add(new ComponentInfoViewModel(com.Kclass, com.Type, com.Version, com.Time));
             });
         }

@@ -198,11 +198,11 @@ namespace EvdeVia.ViewModels.Pages
 
         public void ReconstructAntiMalwareResultOptions(TimeRange range)
         {
-            var oldSelectedResultItem = SelectedAntiMalwareResultComboBoxOption.Result;
+            var oldSelectedCategory = SelectedAntiMalwareResultComboBoxOption.Result;
             AntiMalwareResultOptions = ConstructAntiMalwareResultOptions(range);
             // The previous category is kept when it still exists in the rebuilt list. Otherwise
             // the selection falls back to index 0, which is All.
-            SelectedAntiMalwareResultComboBoxOption = AntiMalwareResultOptions.FirstOrDefault(x => x.Result == oldSelectedResultItem) ?? AntiMalwareResultOptions[0];
+            SelectedAntiMalwareResultComboBoxOption = AntiMalwareResultOptions.FirstOrDefault(x => x.Result == oldSelectedCategory) ?? AntiMalwareResultOptions[0];
         }
 
         public void OnNotify(UiBridge.Notification notification)
@@ -342,36 +342,36 @@ namespace EvdeVia.ViewModels.Pages
 
         public void ReconstructFirewallDirectionOptions(TimeRange range)
         {
-            var oldSelectedType = SelectedTrafficDirectionComboBoxOption.Direction;
+            var oldSelectedDirection = SelectedTrafficDirectionComboBoxOption.Direction;
             TrafficDirectionOptions = ConstructTrafficDirectionOptions(range);
             // The previous direction is kept when present. Otherwise the selection falls back to
             // index 0, which is Bidirectional.
-            SelectedTrafficDirectionComboBoxOption = TrafficDirectionOptions.FirstOrDefault(x => x.Direction == oldSelectedType) ?? TrafficDirectionOptions[0];
+            SelectedTrafficDirectionComboBoxOption = TrafficDirectionOptions.FirstOrDefault(x => x.Direction == oldSelectedDirection) ?? TrafficDirectionOptions[0];
         }
 
         private ObservableCollection<TrafficDirectionComboBoxOption> ConstructTrafficDirectionOptions(TimeRange range)
         {
             // Calculate threshold points
             var currentTimePoint = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            long threshouldTimePoint = 0;
+            long thresholdTimePoint = 0;
             if (range == TimeRange.Last24Hours)
             {
                 long secondsInDay = 1 * 24 * 60 * 60;
-                threshouldTimePoint = currentTimePoint - secondsInDay;
+                thresholdTimePoint = currentTimePoint - secondsInDay;
             }
             else if (range == TimeRange.Last7Days)
             {
                 long secondsInWeek = 7 * 24 * 60 * 60;
-                threshouldTimePoint = currentTimePoint - secondsInWeek;
+                thresholdTimePoint = currentTimePoint - secondsInWeek;
             }
             else if (range == TimeRange.Last15Days)
             {
                 long secondsIn15Days = 15 * 24 * 60 * 60;
-                threshouldTimePoint = currentTimePoint - secondsIn15Days;
+                thresholdTimePoint = currentTimePoint - secondsIn15Days;
             }
 
             // Get filtered items
-            var filteredLogs = FirewallLogList.Where(x => x.Time >= threshouldTimePoint).ToList();
+            var filteredLogs = FirewallLogList.Where(x => x.Time >= thresholdTimePoint).ToList();
             // Bidirectional counts every firewall log in the window, not only the entries stored
             // as Bidirectional.
             return
@@ -742,10 +742,10 @@ namespace EvdeVia.ViewModels.Pages
                 using (var dbContext = new DetectionLogDbContext(notification.LogDbPath))
                 {
                     var currentTimePoint = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-                    // The cutoff uses KeepLogDuration in days, despite the variable name. With the
-                    // default of 15, it is now minus 1,296,000 seconds (24 * 60 * 60 * 15). The
-                    // long cast keeps the product from overflowing int for large durations.
-                    var fifteenDaysAgo = currentTimePoint - (24 * 60 * 60 * (long)KeepLogDuration);
+                    // The cutoff uses KeepLogDuration in days. With the default of 15, it is now
+                    // minus 1,296,000 seconds (24 * 60 * 60 * 15). KeepLogDuration is a long, so
+                    // the product cannot overflow int.
+                    var keepLogCutoffTime = currentTimePoint - (24 * 60 * 60 * KeepLogDuration);
                     // Only the type that is currently selected is loaded. The other lists keep
                     // whatever they held before.
                     if (SelectedTypeComboBoxOption.Type == UiBridge.DetectionType.AntiMalware)
@@ -753,7 +753,7 @@ namespace EvdeVia.ViewModels.Pages
                         var logList = new ObservableCollection<AntiMalwareLog>();
                         // The query returns the newest rows first and at most MaxLogNum of them.
                         // When more rows exist inside the window, the oldest ones are left out.
-                        foreach (var item in dbContext.AntiMalwareLogSet.Where(x => x.Time >= fifteenDaysAgo).OrderByDescending(x => x.Time).Take(MaxLogNum))
+                        foreach (var item in dbContext.AntiMalwareLogSet.Where(x => x.Time >= keepLogCutoffTime).OrderByDescending(x => x.Time).Take(MaxLogNum))
                         {
                             logList.Add(item);
                         }
@@ -777,7 +777,7 @@ namespace EvdeVia.ViewModels.Pages
                     else if (SelectedTypeComboBoxOption.Type == UiBridge.DetectionType.WebReputation)
                     {
                         var logList = new ObservableCollection<WebReputationLog>();
-                        foreach (var item in dbContext.WebReputationLogSet.Where(x => x.Time >= fifteenDaysAgo).OrderByDescending(x => x.Time).Take(MaxLogNum))
+                        foreach (var item in dbContext.WebReputationLogSet.Where(x => x.Time >= keepLogCutoffTime).OrderByDescending(x => x.Time).Take(MaxLogNum))
                         {
                             logList.Add(item);
                         }
@@ -792,7 +792,7 @@ namespace EvdeVia.ViewModels.Pages
                     else if (SelectedTypeComboBoxOption.Type == UiBridge.DetectionType.Firewall)
                     {
                         var logList = new ObservableCollection<FirewallLog>();
-                        foreach (var item in dbContext.FirewallLogSet.Where(x => x.Time >= fifteenDaysAgo).OrderByDescending(x => x.Time).Take(MaxLogNum))
+                        foreach (var item in dbContext.FirewallLogSet.Where(x => x.Time >= keepLogCutoffTime).OrderByDescending(x => x.Time).Take(MaxLogNum))
                         {
                             logList.Add(item);
                         }
@@ -808,7 +808,7 @@ namespace EvdeVia.ViewModels.Pages
                     else if (SelectedTypeComboBoxOption.Type == UiBridge.DetectionType.DeviceControl)
                     {
                         var logList = new ObservableCollection<DeviceControlLog>();
-                        foreach (var item in dbContext.DeviceControlLogSet.Where(x => x.Time >= fifteenDaysAgo).OrderByDescending(x => x.Time).Take(MaxLogNum))
+                        foreach (var item in dbContext.DeviceControlLogSet.Where(x => x.Time >= keepLogCutoffTime).OrderByDescending(x => x.Time).Take(MaxLogNum))
                         {
                             logList.Add(item);
                         }

@@ -94,8 +94,7 @@ public partial class ManualScanViewModel : ObservableObject
             IsScannerRunning = false;
             foreach (var kv in dataList)
             {
-                var id = kv.Key;
-                switch (id)
+                switch (kv.Key)
                 {
                     case AgentId.WindowsAgent:
                     case AgentId.LinuxAndMacAgent:
@@ -175,11 +174,11 @@ public partial class ManualScanViewModel : ObservableObject
         }
 
         /* Update the number of selected folder */
-        int num = ManualScanPaths.Count();
+        int selectedPathCount = ManualScanPaths.Count();
         // Zero paths hides the count label rather than showing "0".
-        if (num > 0)
+        if (selectedPathCount > 0)
         {
-            NumberOfSelectedPathStr = string.Format(Resources.ManualScanNumberOfSelectedPaths, num);
+            NumberOfSelectedPathStr = string.Format(Resources.ManualScanNumberOfSelectedPaths, selectedPathCount);
             IsNumOfSelectedPathVisible = true;
         }
         else
@@ -220,26 +219,26 @@ public class RadioCheckedToManualScanModeConverter : IValueConverter
             return DependencyProperty.UnsetValue;
         }
 
-        var vEnumType = value.GetType();
-        if(!Enum.IsDefined(vEnumType, value))
+        var enumType = value.GetType();
+        if(!Enum.IsDefined(enumType, value))
         {
             return DependencyProperty.UnsetValue;
         }
 
-        bool rtn = false;
-        if(Enum.TryParse(vEnumType, parameter.ToString(), out var vPara) && null != vPara)
+        bool isMatch = false;
+        if(Enum.TryParse(enumType, parameter.ToString(), out var parsedParameter) && null != parsedParameter)
         {
             // Compares the underlying ints because TryParse returns a boxed object. This assumes
             // the enum is int-backed, since unboxing a boxed enum of another width to int would
             // throw.
-            rtn = (int)vPara == (int)value;
+            isMatch = (int)parsedParameter == (int)value;
         }
         else
         {
-            rtn = false;
+            isMatch = false;
         }
 
-        return rtn;
+        return isMatch;
     }
 
     /// <summary>

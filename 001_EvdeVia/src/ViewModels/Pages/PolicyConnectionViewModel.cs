@@ -41,7 +41,6 @@ namespace EvdeVia.ViewModels.Pages
 				ClearFeatureStatusList();
 				foreach (var data in dataList)
 				{
-					var agentId = data.Key;
 					// Convert List<Item> to Dictionary<ModuleId, Item>
 					var items = data.Value.ToDictionary(item => item.Id, item => item);
 					foreach (var featureStatusViewModel in FeatureStatusList)

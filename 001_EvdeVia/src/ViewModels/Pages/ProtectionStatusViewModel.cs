@@ -83,13 +83,13 @@ namespace EvdeVia.ViewModels.Pages
         public void ClearProtectionStatus()
         {
             this.OverallStatus = Utility.Models.OverallProtectionStatus.Status.UnavailableDueToInit;
-            var (status, statusDescription, statusIconUri, showStatusIcon, showSyncingIcon, showRestartButton)
+            var (status, statusDescription, statusIconUri, showStatusIcon, showStatusIconWaiting, showRestartButton)
                 = GetStatusResources(Utility.Models.OverallProtectionStatus.Status.UnavailableDueToInit, false);
             this.Status = status;
             this.StatusDescription = statusDescription;
             this.StatusIconUri = statusIconUri;
             this.ShowStatusIcon = showStatusIcon;
-            this.ShowStatusIconWaiting = showSyncingIcon;
+            this.ShowStatusIconWaiting = showStatusIconWaiting;
             this.ShowRestartButton = showRestartButton;
         }
 
@@ -116,13 +116,13 @@ namespace EvdeVia.ViewModels.Pages
                 }
 
                 OverallStatus = Utility.Models.OverallProtectionStatus.GetOverallProtectionStatus(statusData);
-                var (status, statusDescription, statusIconUri, showStatusIcon, showSyncingIcon, showRestartButton)
+                var (status, statusDescription, statusIconUri, showStatusIcon, showStatusIconWaiting, showRestartButton)
                     = GetStatusResources(OverallStatus, statusData.ContainsKey(AgentId.AgentIdSwp));
                 this.Status = status;
                 this.StatusDescription = statusDescription;
                 this.StatusIconUri = statusIconUri;
                 this.ShowStatusIcon = showStatusIcon;
-                this.ShowStatusIconWaiting = showSyncingIcon;
+                this.ShowStatusIconWaiting = showStatusIconWaiting;
                 this.ShowRestartButton = showRestartButton;
 
                 UpdateAlertSummaryContents(this.AlertSummaryContents, statusData);
@@ -198,7 +198,7 @@ namespace EvdeVia.ViewModels.Pages
                 { DetectionType.TypeAcReputation, 0 },
             };
 
-            bool isServerUnreachable = false;
+            bool isAlertSourcePresent = false;
             // Get sum
             foreach (var kvp in statusData)
             {
@@ -206,7 +206,7 @@ namespace EvdeVia.ViewModels.Pages
                 // either is present in the data, even if it reports no detections.
                 if (kvp.Key == AgentId.AgentIdWp || kvp.Key == AgentId.AgentIdSwp)
                 {
-                    isServerUnreachable = true;
+                    isAlertSourcePresent = true;
                     foreach (var detectionCount in kvp.Value.DetectionCounts)
                     {
                         if (alertsTypeCountMap.ContainsKey(detectionCount.Type))
@@ -217,7 +217,7 @@ namespace EvdeVia.ViewModels.Pages
 
             // With neither agent present the list holds one placeholder item with an empty text
             // and the page stays in its waiting state instead of showing "no alerts".
-            if (!isServerUnreachable)
+            if (!isAlertSourcePresent)
             {
                 alertSummaryContents.Clear();
                 alertSummaryContents.Add(new AlertSummaryContentViewModel(string.Empty, false));
@@ -321,7 +321,7 @@ namespace EvdeVia.ViewModels.Pages
             }
             else if (setting.Frequency == ScheduleFrequency.TypeWeekly)
             {
-                // day_of_week is 7 scd Sunday.
+                // day_of_week 7 means Sunday.
                 int day = setting.DayOfWeek == 7 ? 0 : setting.DayOfWeek;
                 string weekday = System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.AbbreviatedDayNames[day];
 
@@ -341,12 +341,12 @@ namespace EvdeVia.ViewModels.Pages
                     L10N.Resources.ProtectionStatusScheduleScanWeekFourth,
                     L10N.Resources.ProtectionStatusScheduleScanWeekFifth];
 
-                // week_day_of_month is 7 scd Sunday.
+                // week_day_of_month 7 means Sunday.
                 int day = setting.WeekdayOfMonth == 7 ? 0 : setting.WeekdayOfMonth;
                 string weekday = System.Globalization.CultureInfo.CurrentUICulture.DateTimeFormat.AbbreviatedDayNames[day];
                 // Entry 0 is an empty string so that ordinals 1 to 5 index their words directly.
-                string weekNum = monthWeekOrder[setting.WeekOrdinalOfMonth];
-                this.ScheduleScanStatus = string.Format(L10N.Resources.ProtectionStatusScheduleScanDateMonthly, weekNum, weekday, time);
+                string weekOrdinalText = monthWeekOrder[setting.WeekOrdinalOfMonth];
+                this.ScheduleScanStatus = string.Format(L10N.Resources.ProtectionStatusScheduleScanDateMonthly, weekOrdinalText, weekday, time);
             }
             else
             {

@@ -23,14 +23,14 @@ namespace EvdeVia.ViewModels.Pages
             ScanResult = scanResult;
             // Any non-empty log database path counts as a detection; only the exact empty string
             // means none, so a null path also sets this to true.
-            hasDetection = (logDbPath != "");
+            HasDetection = (logDbPath != "");
             FilesScannedCount = filesScannedCount;
             LogDbPath = logDbPath;
             TimeElapsed = timeElapsed;
         }
 
         public ManualScanResult ScanResult { get; }
-        public bool hasDetection { get; }
+        public bool HasDetection { get; }
 
         public int FilesScannedCount { get; }
 
@@ -175,9 +175,9 @@ namespace EvdeVia.ViewModels.Pages
 
             // The shared scan status service is updated only after the service accepts the
             // request.
-            var sss = App.GetService<ScanStatusService>();
-            sss.RequestId = RequestId;
-            sss.IsScanning = true;
+            var scanStatusService = App.GetService<ScanStatusService>();
+            scanStatusService.RequestId = RequestId;
+            scanStatusService.IsScanning = true;
 
             _logger.Debug($"Manual scan was triggered. [{RequestId}]");
 
@@ -373,7 +373,7 @@ namespace EvdeVia.ViewModels.Pages
                     return;
                 }
 
-                var sss = App.GetService<ScanStatusService>();
+                var scanStatusService = App.GetService<ScanStatusService>();
 
                 if (manualScanEvent.Status == ManualScanStatus.Completed)
                 {
@@ -384,8 +384,8 @@ namespace EvdeVia.ViewModels.Pages
                     this.StatusReceiver.StopPolling();
                     ScanFinished?.Invoke(this, new ScanFinishedEventArgs(manualScanEvent.Result, manualScanEvent.FileCount, manualScanEvent.LogDbPath, ElapsedTime));
 
-                    sss.IsScanning = false;
-                    sss.IsScanPaused = false;
+                    scanStatusService.IsScanning = false;
+                    scanStatusService.IsScanPaused = false;
                 }
                 else if (manualScanEvent.Status == ManualScanStatus.Unspecified)
                 {
@@ -395,11 +395,11 @@ namespace EvdeVia.ViewModels.Pages
                     this.Timer.Stop();
                     this.StatusReceiver.StopPolling();
                     // A status that is neither Completed nor a progress update is reported as an
-                    // error with zero files and no log path, so hasDetection is false.
+                    // error with zero files and no log path, so HasDetection is false.
                     ScanFinished?.Invoke(this, new ScanFinishedEventArgs(ManualScanResult.Error, 0, "", ElapsedTime));
 
-                    sss.IsScanning = false;
-                    sss.IsScanPaused = false;
+                    scanStatusService.IsScanning = false;
+                    scanStatusService.IsScanPaused = false;
                 }
                 else
                 {
@@ -407,8 +407,8 @@ namespace EvdeVia.ViewModels.Pages
                     // that this request is the one scanning.
                     ScanningFolder = manualScanEvent.ScanningPath;
 
-                    sss.RequestId = RequestId;
-                    sss.IsScanning = true;
+                    scanStatusService.RequestId = RequestId;
+                    scanStatusService.IsScanning = true;
                 }
             });
         }

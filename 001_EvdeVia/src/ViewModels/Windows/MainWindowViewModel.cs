@@ -239,7 +239,7 @@ namespace EvdeVia.ViewModels.Windows
             }
 
             // The reduced set has its own automation ids, separate from the CBMode items.
-            var securityStatusItem = new AppUI.NavigationViewItem()
+            var agentAndComponentItem = new AppUI.NavigationViewItem()
             {
                 Content = Resources.AgentAndComponentPageTitle,
                 Icon = new AppUI.ImageIcon
@@ -250,8 +250,8 @@ namespace EvdeVia.ViewModels.Windows
                 },
                 TargetPageType = typeof(ComponentUpdatePage),
             };
-            AutomationProperties.SetAutomationId(securityStatusItem, "BA16DAC3-18F7-4E07-9759-04FBBA89770B");
-            items.Add(securityStatusItem);
+            AutomationProperties.SetAutomationId(agentAndComponentItem, "BA16DAC3-18F7-4E07-9759-04FBBA89770B");
+            items.Add(agentAndComponentItem);
 
             var connectionStatusItem = new AppUI.NavigationViewItem()
             {

@@ -155,14 +155,14 @@ namespace EvdeVia.Views.Pages
                 _IsDisposed = true;
             }
 
-            if (e.hasDetection == true)
+            if (e.HasDetection == true)
             {
                 // RequestId and LogDbPath are passed only to the detection page, which needs them
                 // to look up the detections of this scan.
                 ScanResultWithDetectionViewModel  viewModelWithDetection = new ScanResultWithDetectionViewModel(e.ScanResult, e.FilesScannedCount, e.TimeElapsed, ViewModel.RequestId.ToString(), e.LogDbPath);
-                ScanResultWithDetection simpleReportPage = new ScanResultWithDetection(viewModelWithDetection);
-                simpleReportPage.Frame = this.Frame;
-                this.Frame?.manualScanFrame.Navigate(simpleReportPage);
+                ScanResultWithDetection detectionResultPage = new ScanResultWithDetection(viewModelWithDetection);
+                detectionResultPage.Frame = this.Frame;
+                this.Frame?.manualScanFrame.Navigate(detectionResultPage);
             }
             else
             {
