@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using log4net;
 using Utility;
 using EvdeVia.ViewModels.Pages;
-using WinRT;
 using Wpf.Ui.Abstractions.Controls;
 
 namespace EvdeVia.Views.Pages
@@ -49,8 +48,8 @@ namespace EvdeVia.Views.Pages
                                                                       "V1ESAgent");
             // Only the exact value 2 hides the column; a missing value (null) or any other value
             // leaves it visible.
-            const uint FLAG = 2;
-            if (v1eAgentFlag == FLAG)
+            const uint registryValueOfPathColumnHidden = 2;
+            if (v1eAgentFlag == registryValueOfPathColumnHidden)
             {
                 WRSPathColumn.Visibility = Visibility.Collapsed;
             }
@@ -70,7 +69,7 @@ namespace EvdeVia.Views.Pages
             ViewModel.LogFetchInProgress = true;
             #endregion
 
-            DetectionTypeComboBoxOption selectedOption = TypeComboBox.SelectedItem.As<DetectionTypeComboBoxOption>();
+            DetectionTypeComboBoxOption selectedOption = (DetectionTypeComboBoxOption)TypeComboBox.SelectedItem;
 
             // A selection raised by an external process reuses its trace id; otherwise a fresh one
             // is generated.
@@ -194,7 +193,7 @@ namespace EvdeVia.Views.Pages
             // first load relies on the initial selection event instead.
             if (!_isFirstPageLoad)
             {
-                if (TypeComboBox.SelectedItem.As<DetectionTypeComboBoxOption>() != null)
+                if (TypeComboBox.SelectedItem is DetectionTypeComboBoxOption)
                 {
                     this.TypeComboBox_SelectionChanged(this, new SelectionChangedEventArgs(Selector.SelectionChangedEvent, new List<object>(), new List<object>()));
                 }

@@ -125,8 +125,7 @@ namespace EvdeVia.Views.Pages
 
         private void ScanButton_Click(object sender, RoutedEventArgs e)
         {
-            var requestId = Guid.NewGuid();
-            StartScan(requestId);
+            StartScan(Guid.NewGuid());
         }
 
         // This is for when the user is doing the drag and drop into the screen.
@@ -197,10 +196,8 @@ namespace EvdeVia.Views.Pages
         {
             if (sender is not System.Windows.Controls.DataGridRow gridRow) return;
 
-            System.Windows.Controls.DataGridRow? row = (System.Windows.Controls.DataGridRow)gridRow;
-
             // IndexFromContainer returns -1 for a row that is not a generated container.
-            int index = this.dataGridTargetPaths.ItemContainerGenerator.IndexFromContainer(row);
+            int index = this.dataGridTargetPaths.ItemContainerGenerator.IndexFromContainer(gridRow);
 
             // Avoid the Index Out of Bounds exceptions
             if (this.ViewModel.ManualScanPaths.Count <= index || index == -1) return;
@@ -214,9 +211,7 @@ namespace EvdeVia.Views.Pages
         {
             if (sender is not System.Windows.Controls.DataGridRow gridRow) return;
 
-            System.Windows.Controls.DataGridRow? row = (System.Windows.Controls.DataGridRow)gridRow;
-
-            int index = this.dataGridTargetPaths.ItemContainerGenerator.IndexFromContainer(row);
+            int index = this.dataGridTargetPaths.ItemContainerGenerator.IndexFromContainer(gridRow);
 
             // Avoid the Index Out of Bounds exceptions
             if (this.ViewModel.ManualScanPaths.Count <= index || index == -1) return;
@@ -328,7 +323,7 @@ namespace EvdeVia.Views.Pages
             {
                 // The list is capped at 1000 entries; the 1001st new path sets tooManyPaths and is
                 // not added.
-                if (scanTargets.Count() < 1000)
+                if (scanTargets.Count() < ManualScanViewModel.MaxPathNumber)
                 {
                     scanTargets.Add(new ManualScanPathViewModel(path));
                 }
@@ -373,12 +368,12 @@ namespace EvdeVia.Views.Pages
                 }
                 // For a path such as "Z:\data", the root is "Z:\", and that drive's type decides
                 // if it is mapped.
-                var mostTop = Path.GetPathRoot(uri.LocalPath);
-                if (mostTop == null) {
+                var pathRoot = Path.GetPathRoot(uri.LocalPath);
+                if (pathRoot == null) {
                     _logger.Warn($"Failed to GetPathRoot: {uri}");
                     return false;
                 }
-                var info = new DriveInfo(mostTop);
+                var info = new DriveInfo(pathRoot);
                 if (info.DriveType == DriveType.Network) {
                     _logger.Warn(uri.LocalPath + " is on network (Mapped Network Drive). Ignore.");
                     return true;

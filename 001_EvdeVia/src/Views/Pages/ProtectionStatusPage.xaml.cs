@@ -56,7 +56,7 @@ namespace EvdeVia.Views.Pages
             _isButtonDownedInBorderPolicy = true;
         }
 
-        public void BorderPolciy_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        public void BorderPolicy_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             // Navigation needs both press and release inside the border and the policy info to
             // have arrived.
@@ -82,10 +82,9 @@ namespace EvdeVia.Views.Pages
 
         private void BorderAlert_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            var isInRange = _isButtonDownedInBorderAlert;
             // Like the policy border, this ignores releases with no matching press and waits for
             // the alert summary to load.
-            if (isInRange && !ViewModel.IsWaitingAlertSummaryInfo)
+            if (_isButtonDownedInBorderAlert && !ViewModel.IsWaitingAlertSummaryInfo)
             {
                 _isButtonDownedInBorderAlert = false;
                 var mainWindow = (MainWindow)System.Windows.Application.Current.MainWindow;

@@ -25,7 +25,7 @@ namespace EvdeVia.Views.Pages
             InitializeComponent();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void DoneButton_Click(object sender, RoutedEventArgs e)
         {
             // The start page comes from the service container, so each return reuses the same
             // instance; Frame is reassigned so it navigates in this frame.
