@@ -73,8 +73,7 @@ public partial class App : Application
         if (ConsoleSettingUtility.IsAllowToLaunch() == false)
         {
             _logger.Info("Console is not allowed to launch. Displaying flyout and exiting.");
-            var dw = new DonotLaunchWindow();
-            dw.ShowDialog();
+            new DonotLaunchWindow().ShowDialog();
             Shutdown();
             return;
         }

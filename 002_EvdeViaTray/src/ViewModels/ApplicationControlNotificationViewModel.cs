@@ -19,5 +19,5 @@ public partial class ApplicationControlNotificationViewModel(string message, str
     [ObservableProperty]
     private string _path = path;
     [ObservableProperty]
-    private DateTime _stopptedTime = stoppedTime;
+    private DateTime _stoppedTime = stoppedTime;
 }

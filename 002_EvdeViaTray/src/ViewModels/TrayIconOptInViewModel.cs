@@ -202,8 +202,7 @@ namespace EvdeViaTray.ViewModels
             IsScannerRunning = false;
             foreach (var data in dataList)
             {
-                AgentId agentId = data.Key;
-                switch (agentId)
+                switch (data.Key)
                 {
                     case AgentId.Agent:
                     case AgentId.Core:

@@ -57,34 +57,34 @@ namespace EvdeViaTray.ViewModels
                 return UiBridge.AgentStatus.NotReady;
             }
 
-            bool isIsolared = false;
+            bool isIsolated = false;
             // null means no Connector entry was seen in the map.
-            bool? isRunning = null;
+            bool? isConnectorOnline = null;
 
             foreach (var statusData in statusDataMap)
             {
                 switch (statusData.Key)
                 {
                     case AgentId.Sensor:
-                        isIsolared = statusData.Value.Status.IsIsolated;
+                        isIsolated = statusData.Value.Status.IsIsolated;
                         break;
                     case AgentId.Connector:
-                        isRunning = !statusData.Value.Status.IsOffline;
+                        isConnectorOnline = !statusData.Value.Status.IsOffline;
                         break;
                 }
             }
 
-            if (isIsolared)
+            if (isIsolated)
             {
                 return UiBridge.AgentStatus.Isolated;
             }
 
-            if (!isRunning.HasValue)
+            if (!isConnectorOnline.HasValue)
             {
                 return UiBridge.AgentStatus.NotReady;
             }
 
-            if (isRunning.Value)
+            if (isConnectorOnline.Value)
             {
                 return UiBridge.AgentStatus.Normal;
             }

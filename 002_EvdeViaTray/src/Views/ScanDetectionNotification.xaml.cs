@@ -62,7 +62,7 @@ namespace EvdeViaTray.Views
         /// </summary>
         private async Task OnCheckDetail()
         {
-            var originalCuror = ThreatCountTextBlock.Cursor;
+            var originalCursor = ThreatCountTextBlock.Cursor;
             var originalForeground = ThreatCountTextBlock.Foreground;
             ThreatCountTextBlock.Cursor = Cursors.Arrow;
             ThreatCountTextBlock.Foreground = Brushes.Gray;
@@ -85,7 +85,7 @@ namespace EvdeViaTray.Views
                 }.ShowDialog();
             }
 
-            ThreatCountTextBlock.Cursor = originalCuror;
+            ThreatCountTextBlock.Cursor = originalCursor;
             ThreatCountTextBlock.Foreground = originalForeground;
             btnCheckDetail.IsEnabled = true;
         }

@@ -23,7 +23,7 @@ public class TrayIconOptIn
     private readonly ThrottledLogger _throttledLogger;
     const String trayNormalIcon = @"Assets/system_tray_Normal_2x.ico";
     const String trayAbnormalIcon = @"Assets/system_tray_Abnormal_2x.ico";
-    const String trayIcon = @"Assets/trend.ico";
+    const String trayNeutralIcon = @"Assets/trend.ico";
     TrayIconOptInViewModel _viewModel;
     NotifyIcon _notifyIcon = new NotifyIcon();
     ContextMenuStrip _menu = new ContextMenuStrip();
@@ -107,7 +107,7 @@ public class TrayIconOptIn
         _menu.Items.Add(new ToolStripSeparator());
         _menuItemExit = _menu.Items.Add(Resources.ContextMenuExit, null, (s, e) => OnExitClicked());
         _menuItemAbout = _menu.Items.Add(Resources.ContextMenuAbout, null, (s, e) => OnAboutClicked());
-        _notifyIcon.Icon = new Icon(trayIcon);
+        _notifyIcon.Icon = new Icon(trayNeutralIcon);
         _notifyIcon.Visible = true;
         _notifyIcon.ContextMenuStrip = _menu;
         // A left double click raises MouseClick and then MouseDoubleClick, so this handler runs
@@ -142,7 +142,7 @@ public class TrayIconOptIn
                 _notifyIcon.Text = Resources.TrayIconTooltipIsolated;
                 break;
             case OverallProtectionStatus.Status.NoData:
-                _notifyIcon.Icon = new Icon(trayIcon);
+                _notifyIcon.Icon = new Icon(trayNeutralIcon);
                 _notifyIcon.Text = Resources.TrayIconTooltipNoData;
                 break;
             case OverallProtectionStatus.Status.Disabled:
@@ -175,7 +175,7 @@ public class TrayIconOptIn
                 break;
             // Statuses not listed above get the same look as NoData.
             default:
-                _notifyIcon.Icon = new Icon(trayIcon);
+                _notifyIcon.Icon = new Icon(trayNeutralIcon);
                 _notifyIcon.Text = Resources.TrayIconTooltipNoData;
                 break;
         }
@@ -327,7 +327,7 @@ public class TrayIconOptIn
                     };
                     // The dialog is positioned when its window handle is created, before it
                     // appears.
-                    errorDialog.SourceInitialized += ErrorDialog_ContentInitialized;
+                    errorDialog.SourceInitialized += ErrorDialog_SourceInitialized;
                     errorDialog.ShowDialog();
                 });
             }
@@ -377,7 +377,7 @@ public class TrayIconOptIn
                         ErrorMessageDetail = Resources.ContextMenuFailDescription,
                         CloseButtonText = Resources.CloseBtn,
                     };
-                    errorDialog.SourceInitialized += ErrorDialog_ContentInitialized;
+                    errorDialog.SourceInitialized += ErrorDialog_SourceInitialized;
                     errorDialog.ShowDialog();
                 });
             }
@@ -391,7 +391,7 @@ public class TrayIconOptIn
     /// <summary>
     /// Places the error dialog that raised the event.
     /// </summary>
-    private void ErrorDialog_ContentInitialized(object? sender, EventArgs e)
+    private void ErrorDialog_SourceInitialized(object? sender, EventArgs e)
     {
         if (sender is not System.Windows.Window errorDialog)
         {
