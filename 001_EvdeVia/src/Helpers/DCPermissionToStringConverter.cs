@@ -15,9 +15,9 @@ namespace EvdeVia.Helpers
         {
             // The pattern match fails for null or boxed values of other types, which then fall
             // through to the empty label.
-            if (value is DeviceControlRecord.Types.Permission permition)
+            if (value is DeviceControlRecord.Types.Permission permission)
             {
-                return permition switch
+                return permission switch
                 {
                     DeviceControlRecord.Types.Permission.Unhandled => L10N.Resources.DcPermissionUnhandled,
                     DeviceControlRecord.Types.Permission.Fullaccess => L10N.Resources.DcPermissionFullaccess,

@@ -13,11 +13,11 @@ namespace EvdeVia.Helpers
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is FirewallRecord.Types.Direction dirRule)
+            if (value is FirewallRecord.Types.Direction direction)
             {
                 // Only Outbound and Inbound have labels; any other direction value falls out of
                 // the switch to the empty label.
-                switch (dirRule)
+                switch (direction)
                 {
                     case FirewallRecord.Types.Direction.Outbound:
                         {

@@ -7,7 +7,7 @@ using log4net;
 namespace EvdeVia.Helpers
 {
     /// <summary>
-    /// Multi-binding converter that turns a component id pair into the localized display name of
+    /// Multi-binding converter that turns a component class and type code pair into the localized display name of
     /// that component. It is one-way only, and every failure path yields an empty string rather
     /// than throwing or returning null. This keeps a bound text cell blank instead of showing a
     /// binding error.
@@ -575,37 +575,30 @@ namespace EvdeVia.Helpers
         }
 
         /// <summary>
-        /// values[0] must be the component id and values[1] the derived component id, both boxed
+        /// values[0] must be the component class (Kclass) and values[1] its type code, both boxed
         /// ints. The binding order in the view's MultiBinding must match this positional order.
         /// Swapping the two bindings produces a different or unknown component, not an error.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter,
                               System.Globalization.CultureInfo culture)
         {
-            int pComponentId;
-            int pDerivedComponentId;
-
             // values is indexed directly, so a MultiBinding with fewer than two child bindings
             // throws IndexOutOfRangeException here. Neither element is checked for length
             // beforehand.
-            object par = values[0];
             // A non-int first value, for example DependencyProperty.UnsetValue while the binding
             // is still resolving, or a long or a string, skips straight to the empty result. Only
             // an exact boxed int passes this test.
-            if (par is int)
+            if (values[0] is int kclass)
             {
-                pComponentId = (int)par;
                 // The second value is read only after the first is confirmed an int. A bad first
                 // value therefore never touches values[1], but a bad second value still returns
                 // empty.
-                par = values[1];
-                if (par is int)
+                if (values[1] is int componentType)
                 {
-                    pDerivedComponentId = (int)par;
                     // The pair of ints is resolved into one display-order id by ComponentHelper.
-                    // The mapping rules for how the derived id refines the base id live there, not
-                    // here.
-                    var componentId = ComponentHelper.ConvertToComponentId(pComponentId, pDerivedComponentId);
+                    // The rules for how the class and the type code select a component live there,
+                    // not here.
+                    var componentId = ComponentHelper.ConvertToComponentId(kclass, componentType);
 
                     return GetL10NString(componentId);
                 }

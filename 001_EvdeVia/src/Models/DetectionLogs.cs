@@ -3,7 +3,7 @@ using UiBridge;
 namespace EvdeVia.Models
 {
     // Rows of DetectionLogDbContext, as the Detection Logs grids show them. Time is in Unix
-    // seconds (ToDataTimeStringConverter); the enums are stored as their numbers.
+    // seconds (ToDateTimeStringConverter); the enums are stored as their numbers.
 
     public class AntiMalwareLog
     {
