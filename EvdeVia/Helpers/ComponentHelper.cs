@@ -204,289 +204,286 @@ namespace EvdeVia.Helpers
         /// ComponentPTNAEGISCONFIG under Pattern. Any class or type that is not listed gives
         /// ComponentUnknown. This method never throws for any int input.
         /// </summary>
-        public static ComponentIdSortedByDisplayOrder ConvertToComponentId(int kclass, long type)
+        public static ComponentIdSortedByDisplayOrder ConvertToComponentId(int kclass, int type)
         {
             // Core and Pattern use the imported EnumKClass. The Amsptm, AmspPM, AmspPatch,
             // AmspSPatch, DlpLight and Dsva classes use AgentInfoChecksum.EnumKClass, so every
             // kclass arm must be read against the enum it names. Many type codes collapse onto one
             // id; for example, the VSAPI, VSAPI_X64, SSAPI, VSAPI_INIT_LAYER, VSAPI_IO and
             // VSAPI_VNAS codes under Core all give ComponentVSAPI, so they share one display
-            // position. Most arms list each constant cast to both int and uint. Against the long
-            // input both casts name the same value, so each pair matches exactly one code. The
-            // Amsp arms list only the int cast, and each _V2 type maps to the same id as its base
-            // type.
+            // position. In the Amsp arms each _V2 type maps to the same id as its base type.
             var componentIdSortedByDisplayOrder = kclass switch
             {
                 (int)EnumKClass.Core => type switch
                 {
-                    (int)EnumType.VSAPI_X64 or (uint)EnumType.VSAPI_X64
+                    (int)EnumType.VSAPI_X64
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.VSAPI or (uint)EnumType.VSAPI
+                    (int)EnumType.VSAPI
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.EndpointSensorAgent or (uint)EnumType.EndpointSensorAgent
+                    (int)EnumType.EndpointSensorAgent
                         => ComponentIdSortedByDisplayOrder.ComponentEndpointSensorAgentModule,
-                    (int)EnumType.AssessmentTool_x86 or (uint)EnumType.AssessmentTool_x86
+                    (int)EnumType.AssessmentTool_x86
                         => ComponentIdSortedByDisplayOrder.ComponentAssessmentTool_x86,
-                    (int)EnumType.AssessmentTool_x64 or (uint)EnumType.AssessmentTool_x64
+                    (int)EnumType.AssessmentTool_x64
                         => ComponentIdSortedByDisplayOrder.ComponentAssessmentTool_x64,
-                    (int)EnumType.ApplicationControlAgent or (uint)EnumType.ApplicationControlAgent
+                    (int)EnumType.ApplicationControlAgent
                         => ComponentIdSortedByDisplayOrder.ComponentApplicationControlAgentModule,
-                    (int)EnumType.VulnerabilityProtectionAgent_x86 or (uint)EnumType.VulnerabilityProtectionAgent_x86
+                    (int)EnumType.VulnerabilityProtectionAgent_x86
                         => ComponentIdSortedByDisplayOrder.ComponentVulnerabilityProtectionAgentModule_x86,
-                    (int)EnumType.VulnerabilityProtectionAgent_x64 or (uint)EnumType.VulnerabilityProtectionAgent_x64
+                    (int)EnumType.VulnerabilityProtectionAgent_x64
                         => ComponentIdSortedByDisplayOrder.ComponentVulnerabilityProtectionAgentModule_x64,
-                    (int)EnumType.SSAPI or (uint)EnumType.SSAPI
+                    (int)EnumType.SSAPI
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.VSAPI_INIT_LAYER or (uint)EnumType.VSAPI_INIT_LAYER
+                    (int)EnumType.VSAPI_INIT_LAYER
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.VSAPI_IO or (uint)EnumType.VSAPI_IO
+                    (int)EnumType.VSAPI_IO
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.VSAPI_VNAS or (uint)EnumType.VSAPI_VNAS
+                    (int)EnumType.VSAPI_VNAS
                         => ComponentIdSortedByDisplayOrder.ComponentVSAPI,
-                    (int)EnumType.VSAPI_NEDA_RULE or (uint)EnumType.VSAPI_NEDA_RULE
+                    (int)EnumType.VSAPI_NEDA_RULE
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUFE,
-                    (int)EnumType.NTP_NEDA_RULE or (uint)EnumType.NTP_NEDA_RULE
+                    (int)EnumType.NTP_NEDA_RULE
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUFE,
-                    (int)EnumType.NTP_SAL_RULE_SC or (uint)EnumType.NTP_SAL_RULE_SC
+                    (int)EnumType.NTP_SAL_RULE_SC
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUFE,
-                    (int)EnumType.NSC_NPD_DRIVER or (uint)EnumType.NSC_NPD_DRIVER
+                    (int)EnumType.NSC_NPD_DRIVER
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUFE,
-                    (int)EnumType.NCIE or (uint)EnumType.NCIE
+                    (int)EnumType.NCIE
                         => ComponentIdSortedByDisplayOrder.ComponentENGNCIE,
-                    (int)EnumType.NCIE_ELAM_SIGN_DRV_X86 or (uint)EnumType.NCIE_ELAM_SIGN_DRV_X86
+                    (int)EnumType.NCIE_ELAM_SIGN_DRV_X86
                         => ComponentIdSortedByDisplayOrder.ComponentDCE,
-                    (int)EnumType.DCE or (uint)EnumType.DCE
+                    (int)EnumType.DCE
                         => ComponentIdSortedByDisplayOrder.ComponentDCE,
-                    (int)EnumType.DA6_WHIELIST_32 or (uint)EnumType.DA6_WHIELIST_32
+                    (int)EnumType.DA6_WHIELIST_32
                         => ComponentIdSortedByDisplayOrder.ComponentSSAPI,
-                    (int)EnumType.DA6_WHIELIST_64 or (uint)EnumType.DA6_WHIELIST_64
+                    (int)EnumType.DA6_WHIELIST_64
                         => ComponentIdSortedByDisplayOrder.ComponentSSAPI,
-                    (int)EnumType.AEGIS or (uint)EnumType.AEGIS
+                    (int)EnumType.AEGIS
                         => ComponentIdSortedByDisplayOrder.ComponentAEGIS,
-                    (int)EnumType.ENG_BM or (uint)EnumType.ENG_BM
+                    (int)EnumType.ENG_BM
                         => ComponentIdSortedByDisplayOrder.ComponentENGBMCORESRV,
-                    (int)EnumType.AEGIS_TRUST_MODULE or (uint)EnumType.AEGIS_TRUST_MODULE
+                    (int)EnumType.AEGIS_TRUST_MODULE
                         => ComponentIdSortedByDisplayOrder.ComponentAEGIS,
-                    (int)EnumType.ENG_VSAPI_BM_RULE or (uint)EnumType.ENG_VSAPI_BM_RULE
+                    (int)EnumType.ENG_VSAPI_BM_RULE
                         => ComponentIdSortedByDisplayOrder.ComponentENGBMCORESRV,
-                    (int)EnumType.REDIRECTION_X86 or (uint)EnumType.REDIRECTION_X86
+                    (int)EnumType.REDIRECTION_X86
                         => ComponentIdSortedByDisplayOrder.ComponentRedirectionService_32,
-                    (int)EnumType.REDIRECTION_X64 or (uint)EnumType.REDIRECTION_X64
+                    (int)EnumType.REDIRECTION_X64
                         => ComponentIdSortedByDisplayOrder.ComponentRedirectionService_64,
-                    (int)EnumType.ENG_NSC_53WFP or (uint)EnumType.ENG_NSC_53WFP
+                    (int)EnumType.ENG_NSC_53WFP
                         => ComponentIdSortedByDisplayOrder.ComponentENGNSC53WFPDRIVER,
-                    (int)EnumType.ENG_NSC_53WFP_X64 or (uint)EnumType.ENG_NSC_53WFP_X64
+                    (int)EnumType.ENG_NSC_53WFP_X64
                         => ComponentIdSortedByDisplayOrder.ComponentENGNSC53WFPDRIVER,
-                    (int)EnumType.NTP or (uint)EnumType.NTP
+                    (int)EnumType.NTP
                         => ComponentIdSortedByDisplayOrder.ComponentTMFBE,
-                    (int)EnumType.NTP_FILTER_LOADER or (uint)EnumType.NTP_FILTER_LOADER
+                    (int)EnumType.NTP_FILTER_LOADER
                         => ComponentIdSortedByDisplayOrder.ComponentTMFBE,
-                    (int)EnumType.NEDA_RULE_D or (uint)EnumType.NEDA_RULE_D
+                    (int)EnumType.NEDA_RULE_D
                         => ComponentIdSortedByDisplayOrder.ComponentTMFBE,
-                    (int)EnumType.NEDA_KEYNAME_D or (uint)EnumType.NEDA_KEYNAME_D
+                    (int)EnumType.NEDA_KEYNAME_D
                         => ComponentIdSortedByDisplayOrder.ComponentTMFBE,
-                    (int)EnumType.AEGIS_SYS_DRIVER_X64 or (uint)EnumType.AEGIS_SYS_DRIVER_X64
+                    (int)EnumType.AEGIS_SYS_DRIVER_X64
                         => ComponentIdSortedByDisplayOrder.ComponentAEGISSYS,
-                    (int)EnumType.AEGIS_SYS_DRIVER_X86 or (uint)EnumType.AEGIS_SYS_DRIVER_X86
+                    (int)EnumType.AEGIS_SYS_DRIVER_X86
                         => ComponentIdSortedByDisplayOrder.ComponentAEGISSYS,
-                    (int)EnumType.AEGIS_WHITE_LIST_D or (uint)EnumType.AEGIS_WHITE_LIST_D
+                    (int)EnumType.AEGIS_WHITE_LIST_D
                         => ComponentIdSortedByDisplayOrder.ComponentAEGISWLIST,
-                    (int)EnumType.PTN_AEGIS_CONFIG or (uint)EnumType.PTN_AEGIS_CONFIG
+                    (int)EnumType.PTN_AEGIS_CONFIG
                         => ComponentIdSortedByDisplayOrder.ComponentAEGISWLIST,
-                    (int)EnumType.ENG_ICE or (uint)EnumType.ENG_ICE
+                    (int)EnumType.ENG_ICE
                         => ComponentIdSortedByDisplayOrder.ComponentICRC,
-                    (int)EnumType.ENG_ICE_X64 or (uint)EnumType.ENG_ICE_X64
+                    (int)EnumType.ENG_ICE_X64
                         => ComponentIdSortedByDisplayOrder.ComponentICRC,
-                    (int)EnumType.AssessmentToolEngine_x86 or (uint)EnumType.AssessmentToolEngine_x86
+                    (int)EnumType.AssessmentToolEngine_x86
                         => ComponentIdSortedByDisplayOrder.ComponentAssessmentToolEngine_x86,
-                    (int)EnumType.AssessmentToolEngine_x64 or (uint)EnumType.AssessmentToolEngine_x64
+                    (int)EnumType.AssessmentToolEngine_x64
                         => ComponentIdSortedByDisplayOrder.ComponentAssessmentToolEngine_x64,
-                    (int)EnumType.ENG_ICE_D or (uint)EnumType.ENG_ICE_D
+                    (int)EnumType.ENG_ICE_D
                         => ComponentIdSortedByDisplayOrder.ComponentICRC,
-                    (int)EnumType.ENG_ICE_X64_D or (uint)EnumType.ENG_ICE_X64_D
+                    (int)EnumType.ENG_ICE_X64_D
                         => ComponentIdSortedByDisplayOrder.ComponentICRC,
-                    (int)EnumType.NSC_NPD_DRIVER_WIN8 or (uint)EnumType.NSC_NPD_DRIVER_WIN8
+                    (int)EnumType.NSC_NPD_DRIVER_WIN8
                         => ComponentIdSortedByDisplayOrder.ComponentDCE,
-                    (int)EnumType.NSC_NPD_DRIVER_WIN8_X64 or (uint)EnumType.NSC_NPD_DRIVER_WIN8_X64
+                    (int)EnumType.NSC_NPD_DRIVER_WIN8_X64
                         => ComponentIdSortedByDisplayOrder.ComponentDCE,
-                    (int)EnumType.DA6_LIB_32 or (uint)EnumType.DA6_LIB_32
+                    (int)EnumType.DA6_LIB_32
                         => ComponentIdSortedByDisplayOrder.ComponentSSAPI,
-                    (int)EnumType.DA6_LIB_64 or (uint)EnumType.DA6_LIB_64
+                    (int)EnumType.DA6_LIB_64
                         => ComponentIdSortedByDisplayOrder.ComponentSSAPI,
-                    (int)EnumType.NCIE_GSW_ULS_KDRV or (uint)EnumType.NCIE_GSW_ULS_KDRV
+                    (int)EnumType.NCIE_GSW_ULS_KDRV
                         => ComponentIdSortedByDisplayOrder.ComponentENGDRE,
-                    (int)EnumType.NCIE_GSW_ULS_KDRV2 or (uint)EnumType.NCIE_GSW_ULS_KDRV2
+                    (int)EnumType.NCIE_GSW_ULS_KDRV2
                         => ComponentIdSortedByDisplayOrder.ComponentENGDRE,
-                    (int)EnumType.NETWOK_MONITORING_DRV_WFP or (uint)EnumType.NETWOK_MONITORING_DRV_WFP
+                    (int)EnumType.NETWOK_MONITORING_DRV_WFP
                         => ComponentIdSortedByDisplayOrder.ComponentENGEAGLEEYEHOOKDRIVERWFP,
-                    (int)EnumType.NETWOK_MONITORING_DRV_WFPV2 or (uint)EnumType.NETWOK_MONITORING_DRV_WFPV2
+                    (int)EnumType.NETWOK_MONITORING_DRV_WFPV2
                         => ComponentIdSortedByDisplayOrder.ComponentENGEAGLEEYEHOOKDRIVERWFP,
-                    (int)EnumType.NETWOK_MONITORING_DRV_X86 or (uint)EnumType.NETWOK_MONITORING_DRV_X86
+                    (int)EnumType.NETWOK_MONITORING_DRV_X86
                         => ComponentIdSortedByDisplayOrder.ComponentNetworkMonitoringDriver_32,
-                    (int)EnumType.NETWOK_MONITORING_DRV_X64 or (uint)EnumType.NETWOK_MONITORING_DRV_X64
+                    (int)EnumType.NETWOK_MONITORING_DRV_X64
                         => ComponentIdSortedByDisplayOrder.ComponentNetworkMonitoringDriver_64,
-                    (int)EnumType.ANTISPYWARE_KDRV or (uint)EnumType.ANTISPYWARE_KDRV
+                    (int)EnumType.ANTISPYWARE_KDRV
                         => ComponentIdSortedByDisplayOrder.ComponentSOFTMICE,
-                    (int)EnumType.ANTISPYWARE_KDRV2 or (uint)EnumType.ANTISPYWARE_KDRV2
+                    (int)EnumType.ANTISPYWARE_KDRV2
                         => ComponentIdSortedByDisplayOrder.ComponentSOFTMICE,
-                    (int)EnumType.ENG_TM_EBC_KDRV or (uint)EnumType.ENG_TM_EBC_KDRV
+                    (int)EnumType.ENG_TM_EBC_KDRV
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMEBCDRIVER,
-                    (int)EnumType.ENG_TM_EBC_KDRV2 or (uint)EnumType.ENG_TM_EBC_KDRV2
+                    (int)EnumType.ENG_TM_EBC_KDRV2
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMEBCDRIVER,
-                    (int)EnumType.TMUMH_KDRV or (uint)EnumType.TMUMH_KDRV
+                    (int)EnumType.TMUMH_KDRV
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUMH,
-                    (int)EnumType.TMUMH_KDRV2 or (uint)EnumType.TMUMH_KDRV2
+                    (int)EnumType.TMUMH_KDRV2
                         => ComponentIdSortedByDisplayOrder.ComponentENGTMUMH,
-                    (int)EnumType.OE_Adapter_Widnwos_x86 or (uint)EnumType.OE_Adapter_Widnwos_x86
+                    (int)EnumType.OE_Adapter_Widnwos_x86
                         => ComponentIdSortedByDisplayOrder.ComponentProgramInspectionDriver_32,
-                    (int)EnumType.OE_Adapter_Widnwos_x64 or (uint)EnumType.OE_Adapter_Widnwos_x64
+                    (int)EnumType.OE_Adapter_Widnwos_x64
                         => ComponentIdSortedByDisplayOrder.ComponentProgramInspectionDriver_64,
-                    (int)EnumType.PROGRAM_INSPECTION_ONLYKDRV or (uint)EnumType.PROGRAM_INSPECTION_ONLYKDRV
+                    (int)EnumType.PROGRAM_INSPECTION_ONLYKDRV
                         => ComponentIdSortedByDisplayOrder.ComponentENGOSPREYDRIVER,
-                    (int)EnumType.PROGRAM_INSPECTION_ONLYKDRV2 or (uint)EnumType.PROGRAM_INSPECTION_ONLYKDRV2
+                    (int)EnumType.PROGRAM_INSPECTION_ONLYKDRV2
                         => ComponentIdSortedByDisplayOrder.ComponentENGOSPREYDRIVER,
-                    (int)EnumType.OE_Adapter_Windows_x86_sig or (uint)EnumType.OE_Adapter_Windows_x86_sig
+                    (int)EnumType.OE_Adapter_Windows_x86_sig
                         => ComponentIdSortedByDisplayOrder.ComponentProgramInspectionAdapter_32,
-                    (int)EnumType.OE_Adapter_Windows_x64_sig or (uint)EnumType.OE_Adapter_Windows_x64_sig
+                    (int)EnumType.OE_Adapter_Windows_x64_sig
                         => ComponentIdSortedByDisplayOrder.ComponentProgramInspectionAdapter_64,
-                    (int)EnumType.ENGINE_FALCON_CORE or (uint)EnumType.ENGINE_FALCON_CORE
+                    (int)EnumType.ENGINE_FALCON_CORE
                         => ComponentIdSortedByDisplayOrder.ComponentENGFALCONCORE,
-                    (int)EnumType.ENGINE_FALCON_X64_CORE or (uint)EnumType.ENGINE_FALCON_X64_CORE
+                    (int)EnumType.ENGINE_FALCON_X64_CORE
                         => ComponentIdSortedByDisplayOrder.ComponentENGFALCONCORE,
-                    (int)EnumType.ENGINE_XOOP_LOADER or (uint)EnumType.ENGINE_XOOP_LOADER
+                    (int)EnumType.ENGINE_XOOP_LOADER
                         => ComponentIdSortedByDisplayOrder.ComponentENGxHLDR,
-                    (int)EnumType.ENGINE_XOOP_LOADER_X64 or (uint)EnumType.ENGINE_XOOP_LOADER_X64
+                    (int)EnumType.ENGINE_XOOP_LOADER_X64
                         => ComponentIdSortedByDisplayOrder.ComponentENGxHLDR,
-                    (int)EnumType.ATSE or (uint)EnumType.ATSE
+                    (int)EnumType.ATSE
                         => ComponentIdSortedByDisplayOrder.ComponentENGATSE,
-                    (int)EnumType.ATSE_X64 or (uint)EnumType.ATSE_X64
+                    (int)EnumType.ATSE_X64
                         => ComponentIdSortedByDisplayOrder.ComponentENGATSE,
 
                     _ => ComponentIdSortedByDisplayOrder.ComponentUnknown,
                 },
                 (int)EnumKClass.Pattern => type switch
                 {
-                    (int)EnumType.CONFIG_PTN_MANIFEST_HASH or (uint)EnumType.CONFIG_PTN_MANIFEST_HASH
+                    (int)EnumType.CONFIG_PTN_MANIFEST_HASH
                         => ComponentIdSortedByDisplayOrder.ComponentMANIFEST,
-                    (int)EnumType.PTN_SMART_SCAN_AGENT_KEY or (uint)EnumType.PTN_SMART_SCAN_AGENT_KEY
+                    (int)EnumType.PTN_SMART_SCAN_AGENT_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNSMARTSCANAGENT,
-                    (int)EnumType.PTN_CFW or (uint)EnumType.PTN_CFW
+                    (int)EnumType.PTN_CFW
                         => ComponentIdSortedByDisplayOrder.ComponentPTNCFW,
-                    (int)EnumType.DLPLIGHT_PATTERN_ZIP or (uint)EnumType.DLPLIGHT_PATTERN_ZIP
+                    (int)EnumType.DLPLIGHT_PATTERN_ZIP
                         => ComponentIdSortedByDisplayOrder.ComponentDataProtectionModule,
-                    (int)EnumType.PTN_WHITE_LIST_KEY or (uint)EnumType.PTN_WHITE_LIST_KEY
+                    (int)EnumType.PTN_WHITE_LIST_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNWHITELIST,
-                    (int)EnumType.PTN_SPYWARE_KEY or (uint)EnumType.PTN_SPYWARE_KEY
+                    (int)EnumType.PTN_SPYWARE_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNSPYWARE,
-                    (int)EnumType.PTN_INTRUSION_TRAP_D or (uint)EnumType.PTN_INTRUSION_TRAP_D
+                    (int)EnumType.PTN_INTRUSION_TRAP_D
                         => ComponentIdSortedByDisplayOrder.ComponentPTNINTTRAP,
-                    (int)EnumType.PTN_INTRUSION_TRAP_EXPAND_D or (uint)EnumType.PTN_INTRUSION_TRAP_EXPAND_D
+                    (int)EnumType.PTN_INTRUSION_TRAP_EXPAND_D
                         => ComponentIdSortedByDisplayOrder.ComponentPTNINTTRAPEXP,
-                    (int)EnumType.PTN_TMSM_AGENT_KEY or (uint)EnumType.PTN_TMSM_AGENT_KEY
+                    (int)EnumType.PTN_TMSM_AGENT_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNSMARTSCANAGENT,
-                    (int)EnumType.PTN_TMUFE or (uint)EnumType.PTN_TMUFE
+                    (int)EnumType.PTN_TMUFE
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTMUFE,
-                    (int)EnumType.PTN_TMMC or (uint)EnumType.PTN_TMMC
+                    (int)EnumType.PTN_TMMC
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTSC,
-                    (int)EnumType.PTN_DA6_WHIELIST or (uint)EnumType.PTN_DA6_WHIELIST
+                    (int)EnumType.PTN_DA6_WHIELIST
                         => ComponentIdSortedByDisplayOrder.ComponentDA6,
-                    (int)EnumType.PTN_AEGIS_POLICY or (uint)EnumType.PTN_AEGIS_POLICY
+                    (int)EnumType.PTN_AEGIS_POLICY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNAEGISPOLICY,
-                    (int)EnumType.PTN_AEGIS_WHITE_LIST_KEY or (uint)EnumType.PTN_AEGIS_WHITE_LIST_KEY
+                    (int)EnumType.PTN_AEGIS_WHITE_LIST_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNAEGISWHITELISTING,
-                    (int)EnumType.PTN_BM_PTN or (uint)EnumType.PTN_BM_PTN
+                    (int)EnumType.PTN_BM_PTN
                         => ComponentIdSortedByDisplayOrder.ComponentBehaviorMonitoringDetectionPattern_32,
-                    (int)EnumType.PTN_SCRIPT_ANALYZER or (uint)EnumType.PTN_SCRIPT_ANALYZER
+                    (int)EnumType.PTN_SCRIPT_ANALYZER
                         => ComponentIdSortedByDisplayOrder.ComponentScriptAnalyzerPattern,
-                    (int)EnumType.PTN_AMSPTM_GLB_PTN or (uint)EnumType.PTN_AMSPTM_GLB_PTN
+                    (int)EnumType.PTN_AMSPTM_GLB_PTN
                         => ComponentIdSortedByDisplayOrder.ComponentAMSPGLBTM,
-                    (int)EnumType.PTN_AMSPOEM_GLB_PTN or (uint)EnumType.PTN_AMSPOEM_GLB_PTN
+                    (int)EnumType.PTN_AMSPOEM_GLB_PTN
                         => ComponentIdSortedByDisplayOrder.ComponentAMSPGLBOEM,
-                    (int)EnumType.PTN_AMSPOEM_LOCAL_PTN or (uint)EnumType.PTN_AMSPOEM_LOCAL_PTN
+                    (int)EnumType.PTN_AMSPOEM_LOCAL_PTN
                         => ComponentIdSortedByDisplayOrder.ComponentAMSPLOCOEM,
-                    (int)EnumType.PTN_SOFTMICE_KEY or (uint)EnumType.PTN_SOFTMICE_KEY
+                    (int)EnumType.PTN_SOFTMICE_KEY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNSOFTMICE,
-                    (int)EnumType.PTN_BM_PTN_X64 or (uint)EnumType.PTN_BM_PTN_X64
+                    (int)EnumType.PTN_BM_PTN_X64
                         => ComponentIdSortedByDisplayOrder.ComponentBehaviorMonitoringDetectionPattern_64,
-                    (int)EnumType.PTN_TSC_CONFIG or (uint)EnumType.PTN_TSC_CONFIG
+                    (int)EnumType.PTN_TSC_CONFIG
                         => ComponentIdSortedByDisplayOrder.ComponentTSCPTNCONFIG,
-                    (int)EnumType.PTN_INTRUSION_PREVENTION_RULE or (uint)EnumType.PTN_INTRUSION_PREVENTION_RULE
+                    (int)EnumType.PTN_INTRUSION_PREVENTION_RULE
                         => ComponentIdSortedByDisplayOrder.ComponentIntrusionPreventionRule,
-                    (int)EnumType.PTN_RELEVANCE_RULE or (uint)EnumType.PTN_RELEVANCE_RULE
+                    (int)EnumType.PTN_RELEVANCE_RULE
                         => ComponentIdSortedByDisplayOrder.ComponentRelevanceRulePattern,
-                    (int)EnumType.PTN_EDR_SEMANTICS_DATA_TRUSTED or (uint)EnumType.PTN_EDR_SEMANTICS_DATA_TRUSTED
+                    (int)EnumType.PTN_EDR_SEMANTICS_DATA_TRUSTED
                         => ComponentIdSortedByDisplayOrder.ComponentEndpointSensorTrustedPattern,
-                    (int)EnumType.PATERN_ASSESSMENT_TOOL or (uint)EnumType.PATERN_ASSESSMENT_TOOL
+                    (int)EnumType.PATERN_ASSESSMENT_TOOL
                         => ComponentIdSortedByDisplayOrder.ComponentAssessmentToolPattern,
-                    (int)EnumType.PTN_CERT_SAFE_SW or (uint)EnumType.PTN_CERT_SAFE_SW
+                    (int)EnumType.PTN_CERT_SAFE_SW
                         => ComponentIdSortedByDisplayOrder.ComponentCertifiedSafeSoftwarePattern,
-                    (int)EnumType.PTN_EDRR_D2_A_FILE_CTRL_LIST or (uint)EnumType.PTN_EDRR_D2_A_FILE_CTRL_LIST
+                    (int)EnumType.PTN_EDRR_D2_A_FILE_CTRL_LIST
                         => ComponentIdSortedByDisplayOrder.ComponentAttackDiscoveryPattern,
-                    (int)EnumType.PTN_EDRR_D2_A_GRAY_LIST_X64 or (uint)EnumType.PTN_EDRR_D2_A_GRAY_LIST_X64
+                    (int)EnumType.PTN_EDRR_D2_A_GRAY_LIST_X64
                         => ComponentIdSortedByDisplayOrder.ComponentThreatTracingPattern_64,
-                    (int)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X64 or (uint)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X64
+                    (int)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X64
                         => ComponentIdSortedByDisplayOrder.ComponentGrayDetectionPattern_64,
-                    (int)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X32 or (uint)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X32
+                    (int)EnumType.PTN_SENSOR_EDRR_IOC_GRAY_X32
                         => ComponentIdSortedByDisplayOrder.ComponentGrayDetectionPattern_32,
-                    (int)EnumType.PTN_THREAT_DETECTION or (uint)EnumType.PTN_THREAT_DETECTION
+                    (int)EnumType.PTN_THREAT_DETECTION
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTHREATDETECTION,
-                    (int)EnumType.PTN_AEGIS_CONFIG or (uint)EnumType.PTN_AEGIS_CONFIG
+                    (int)EnumType.PTN_AEGIS_CONFIG
                         => ComponentIdSortedByDisplayOrder.ComponentPTNAEGISCONFIG,
-                    (int)EnumType.PTN_MEMORY_SCAN or (uint)EnumType.PTN_MEMORY_SCAN
+                    (int)EnumType.PTN_MEMORY_SCAN
                         => ComponentIdSortedByDisplayOrder.ComponentPTNMEMORYSCAN,
-                    (int)EnumType.PTN_EDR_TRACE or (uint)EnumType.PTN_EDR_TRACE
+                    (int)EnumType.PTN_EDR_TRACE
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTHREATTRACE,
-                    (int)EnumType.PTN_DR_SECURITY_SETTING or (uint)EnumType.PTN_DR_SECURITY_SETTING
+                    (int)EnumType.PTN_DR_SECURITY_SETTING
                         => ComponentIdSortedByDisplayOrder.ComponentPTNDAMAGERECOVERY,
-                    (int)EnumType.PTN_AEGIS or (uint)EnumType.PTN_AEGIS
+                    (int)EnumType.PTN_AEGIS
                         => ComponentIdSortedByDisplayOrder.ComponentPTNAEGISPOLICY,
-                    (int)EnumType.PTN_CDP or (uint)EnumType.PTN_CDP
+                    (int)EnumType.PTN_CDP
                         => ComponentIdSortedByDisplayOrder.ComponentPTNCDP,
-                    (int)EnumType.PTN_LCE or (uint)EnumType.PTN_LCE
+                    (int)EnumType.PTN_LCE
                         => ComponentIdSortedByDisplayOrder.ComponentPTNLCE,
-                    (int)EnumType.PTN_ICE_ERR or (uint)EnumType.PTN_ICE_ERR
+                    (int)EnumType.PTN_ICE_ERR
                         => ComponentIdSortedByDisplayOrder.ComponentPTNNCIERR,
-                    (int)EnumType.PTN_EPP_BEP or (uint)EnumType.PTN_EPP_BEP
+                    (int)EnumType.PTN_EPP_BEP
                         => ComponentIdSortedByDisplayOrder.ComponentPTNBEP,
-                    (int)EnumType.PTN_X64_MEMORY_SCAN or (uint)EnumType.PTN_X64_MEMORY_SCAN
+                    (int)EnumType.PTN_X64_MEMORY_SCAN
                         => ComponentIdSortedByDisplayOrder.ComponentPTNMEMORYSCAN,
-                    (int)EnumType.PTN_EDRR_INV or (uint)EnumType.PTN_EDRR_INV
+                    (int)EnumType.PTN_EDRR_INV
                         => ComponentIdSortedByDisplayOrder.ComponentPTNPROGRAMINSPECTION,
-                    (int)EnumType.PTN_AMSP_POLICY or (uint)EnumType.PTN_AMSP_POLICY
+                    (int)EnumType.PTN_AMSP_POLICY
                         => ComponentIdSortedByDisplayOrder.ComponentPTNAMSPSYSTEMCONFIG,
-                    (int)EnumType.PTN_RTS or (uint)EnumType.PTN_RTS
+                    (int)EnumType.PTN_RTS
                         => ComponentIdSortedByDisplayOrder.ComponentPTNRTS,
-                    (int)EnumType.PTN_FE_BAK or (uint)EnumType.PTN_FE_BAK
+                    (int)EnumType.PTN_FE_BAK
                         => ComponentIdSortedByDisplayOrder.ComponentPTNFALCONCONFIG,
-                    (int)EnumType.PTN_ATSE_CONFIG_BAK or (uint)EnumType.PTN_ATSE_CONFIG_BAK
+                    (int)EnumType.PTN_ATSE_CONFIG_BAK
                         => ComponentIdSortedByDisplayOrder.ComponentPTNATSECONFIG,
-                    (int)EnumType.PTN_ERP_TO_COMM or (uint)EnumType.PTN_ERP_TO_COMM
+                    (int)EnumType.PTN_ERP_TO_COMM
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTOCOMMCONFIG,
-                    (int)EnumType.PTN_TRUST_CONFIG or (uint)EnumType.PTN_TRUST_CONFIG
+                    (int)EnumType.PTN_TRUST_CONFIG
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTRUSTCACONFIG,
-                    (int)EnumType.PTN_ELAM_MODEL_X86 or (uint)EnumType.PTN_ELAM_MODEL_X86
+                    (int)EnumType.PTN_ELAM_MODEL_X86
                         => ComponentIdSortedByDisplayOrder.ComponentPTNELAMX86,
-                    (int)EnumType.PTN_ELAM_MODEL_X64 or (uint)EnumType.PTN_ELAM_MODEL_X64
+                    (int)EnumType.PTN_ELAM_MODEL_X64
                         => ComponentIdSortedByDisplayOrder.ComponentPTNELAMX64,
-                    (int)EnumType.PTN_ICE_CNP or (uint)EnumType.PTN_ICE_CNP
+                    (int)EnumType.PTN_ICE_CNP
                         => ComponentIdSortedByDisplayOrder.ComponentPTNNCIECNP,
-                    (int)EnumType.PTN_SAL or (uint)EnumType.PTN_SAL
+                    (int)EnumType.PTN_SAL
                         => ComponentIdSortedByDisplayOrder.ComponentPTNSALUNIQUE,
-                    (int)EnumType.PTN_TMUMH or (uint)EnumType.PTN_TMUMH
+                    (int)EnumType.PTN_TMUMH
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTMUMHOSCEPRO,
-                    (int)EnumType.PTN_RTX_LOCAL_MODEL or (uint)EnumType.PTN_RTX_LOCAL_MODEL
+                    (int)EnumType.PTN_RTX_LOCAL_MODEL
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTRENDXLOCALMODEL,
-                    (int)EnumType.PTN_RTX_ATSE_TELEMETRY_ADDON_MODEL or (uint)EnumType.PTN_RTX_ATSE_TELEMETRY_ADDON_MODEL
+                    (int)EnumType.PTN_RTX_ATSE_TELEMETRY_ADDON_MODEL
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTRENDXATSETELEMETRY,
-                    (int)EnumType.PTN_TBT or (uint)EnumType.PTN_TBT
+                    (int)EnumType.PTN_TBT
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTHREATBEHAVIORTRACING,
-                    (int)EnumType.PTN_TBT_TM or (uint)EnumType.PTN_TBT_TM
+                    (int)EnumType.PTN_TBT_TM
                         => ComponentIdSortedByDisplayOrder.ComponentPTNTHREATBEHAVIORTRACING,
-                    (int)EnumType.PTN_AATT_DETECTION or (uint)EnumType.PTN_AATT_DETECTION
+                    (int)EnumType.PTN_AATT_DETECTION
                         => ComponentIdSortedByDisplayOrder.ComponentPTNADVERSARYTACTICSANDTECHNIQUESDETECTION,
-                    (int)EnumType.PTN_ERP or (uint)EnumType.PTN_ERP
+                    (int)EnumType.PTN_ERP
                         => ComponentIdSortedByDisplayOrder.ComponentPTNERP,
-                    (int)EnumType.PTN_EDR_NCIE or (uint)EnumType.PTN_EDR_NCIE
+                    (int)EnumType.PTN_EDR_NCIE
                         => ComponentIdSortedByDisplayOrder.ComponentPTNEDRNCIE,
 
                     _ => ComponentIdSortedByDisplayOrder.ComponentUnknown,
@@ -559,23 +556,23 @@ namespace EvdeVia.Helpers
                 },
                 (int)AgentInfoChecksum.EnumKClass.DlpLight => type switch
                 {
-                    (int)EnumType.DLPLIGHT_SERVICE_MAINMODULE or (uint)EnumType.DLPLIGHT_SERVICE_MAINMODULE
+                    (int)EnumType.DLPLIGHT_SERVICE_MAINMODULE
                         => ComponentIdSortedByDisplayOrder.ComponentPRODOSCEADDONSERVICEDLPLIGHTCLIENTMAIN,
-                    (int)EnumType.DLPLIGHT_SERVICE_MAINMODULE_X64 or (uint)EnumType.DLPLIGHT_SERVICE_MAINMODULE_X64
+                    (int)EnumType.DLPLIGHT_SERVICE_MAINMODULE_X64
                         => ComponentIdSortedByDisplayOrder.ComponentPRODOSCEADDONSERVICEDLPLIGHTCLIENTMAIN,
                     _ => ComponentIdSortedByDisplayOrder.ComponentUnknown
                 },
                 (int)AgentInfoChecksum.EnumKClass.Dsva => type switch
                 {
-                    (int)EnumType.PTN_DSVA_DETECTION or (uint)EnumType.PTN_DSVA_DETECTION
+                    (int)EnumType.PTN_DSVA_DETECTION
                         => ComponentIdSortedByDisplayOrder.ComponentDSVA,
-                    (int)EnumType.PTN_DSR_DETECTION or (uint)EnumType.PTN_DSR_DETECTION
+                    (int)EnumType.PTN_DSR_DETECTION
                         => ComponentIdSortedByDisplayOrder.ComponentDSR,
-                    (int)EnumType.GROUP_V80_MANIFEST or (uint)EnumType.GROUP_V80_MANIFEST
+                    (int)EnumType.GROUP_V80_MANIFEST
                         => ComponentIdSortedByDisplayOrder.ComponentMANIFEST80,
-                    (int)EnumType.GROUP_V75_MANIFEST or (uint)EnumType.GROUP_V75_MANIFEST
+                    (int)EnumType.GROUP_V75_MANIFEST
                         => ComponentIdSortedByDisplayOrder.ComponentMANIFEST75,
-                    (int)EnumType.PTN_RULE_DETECTION or (uint)EnumType.PTN_RULE_DETECTION
+                    (int)EnumType.PTN_RULE_DETECTION
                         => ComponentIdSortedByDisplayOrder.ComponentPTNRULE,
                     _ => ComponentIdSortedByDisplayOrder.ComponentUnknown
 
