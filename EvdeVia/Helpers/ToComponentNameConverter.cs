@@ -7,8 +7,8 @@ using log4net;
 namespace EvdeVia.Helpers
 {
     /// <summary>
-    /// Multi-binding converter that turns a component class and type code pair into the localized display name of
-    /// that component. It is one-way only, and every failure path yields an empty string rather
+    /// Multi-binding converter that turns a component class and type code pair into the localized
+    /// display name of that component. It is one-way only, and every failure path yields an empty string rather
     /// than throwing or returning null. This keeps a bound text cell blank instead of showing a
     /// binding error.
     /// </summary>
